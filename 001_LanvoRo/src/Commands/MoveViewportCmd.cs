@@ -1,0 +1,16 @@
+using Autodesk.AutoCAD.Runtime;
+using LanvoRo.MainCommands;
+using LanvoRo.Support;
+
+namespace LanvoRo.Commands
+{
+    public class MoveViewportCmd:ICadCommand
+    {
+        [CommandMethod("MsMoveVp")]
+        public override void Execute()
+        {
+            // The constructor performs the viewport move.
+            var mf = new MoveViewport();
+        }
+    }
+}

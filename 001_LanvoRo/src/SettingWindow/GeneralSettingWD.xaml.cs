@@ -1,0 +1,75 @@
+using System.IO;
+using System.Windows;
+using System.Windows.Media.Imaging;
+using LanvoRo.Lib;
+using Newtonsoft.Json;
+
+namespace LanvoRo.SettingWindow
+{
+    public partial class GeneralSettingWd
+    {
+        public bool MergeLayers { get; set; }
+        public bool AutoAudit { get; set; }
+        public bool GenSheetSetManager { get; set; }
+        public GeneralSettingWd()
+        {
+            InitializeComponent();
+            // The window binds to its own properties. Defaults of true apply when the settings
+            // file is missing or unreadable, since ReadJson ignores every error.
+            this.DataContext = this;
+            this.Icon = new BitmapImage(new Uri(Path.Combine(AppConfig.Instance.ImageFolder, "About.ico")));
+            MainWindow.Title = "SETTINGS - VER: " + AppConfig.AssemVersion;
+            MergeLayers = true;
+            AutoAudit = true;
+            GenSheetSetManager = true;
+            ReadJson();
+        }
+
+        private void SaveSettingsClick(object sender, RoutedEventArgs e)
+        {
+            // Closing also raises the Closed event, so Save writes the file twice. Cancel writes
+            // it too, because of the Closed handler.
+            WriteJSon();
+            this.Close();
+        }
+
+        private void GeneralSettingsWD_OnClosed(object sender, EventArgs e)
+        {
+            WriteJSon();
+        }
+
+        public void ReadJson()
+        {
+            try
+            {
+                // Shares the same JSON file used for export settings; only these three flags are
+                // read and written, so writing replaces any other fields in it.
+                var jsonString = File.ReadAllText(AcadAppFolder.AcadCmd);
+                var myStatus = JsonConvert.DeserializeObject<ExportSheetsClassForAcad>(jsonString);
+                MergeLayers = myStatus.MergeLayers;
+                AutoAudit = myStatus.AutoAudit;
+                GenSheetSetManager = myStatus.GenSheetSetManager;
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public void WriteJSon()
+        {
+            var myStatus = new ExportSheetsClassForAcad
+            {
+                MergeLayers = MergeLayers,
+                AutoAudit = AutoAudit,
+                GenSheetSetManager = GenSheetSetManager
+            };
+            string json = JsonConvert.SerializeObject(myStatus, Formatting.Indented);
+            File.WriteAllText(AcadAppFolder.AcadCmd, json);
+        }
+
+        private void Cancel_btn(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+    }
+}

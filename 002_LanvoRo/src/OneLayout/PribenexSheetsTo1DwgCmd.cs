@@ -1,0 +1,82 @@
+/*
+ * A passed licence check gates the rest; a transaction group then wraps the settings setup and the
+ * modal dialog, so a single rollback undoes whatever both committed. The normal path and the
+ * exception path each create the same PluginActivityService entry and return Cancelled.
+ */
+using System;
+using System.Windows.Interop;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using LanvoRo.LicenseManager;
+using LanvoRo.LanvoRoConnect;
+using LanvoRo.Settings;
+using ApplicationServices = Autodesk.Revit.ApplicationServices.Application;
+using Application = Autodesk.Revit.UI.UIApplication;
+using LanvoRo.SheetList;
+
+namespace LanvoRo.OneLayout
+{
+    /// <summary>
+    /// Manual mode lets this command open its own transaction group.
+    /// </summary>
+    [Transaction(TransactionMode.Manual)]
+    public class PribenexSheetsTo1DwgCmd : IExternalCommand
+    {
+      
+        public Result Execute(
+            ExternalCommandData commandData,
+            ref string message,
+            ElementSet elements)
+        {
+            Application uiapp = commandData.Application;
+            UIDocument uidoc = uiapp.ActiveUIDocument;
+            ApplicationServices app = uiapp.Application;
+            Document doc = uidoc.Document;
+            IntPtr revitWindow = uiapp.MainWindowHandle;
+            AuthService _oLicenseManager = new AuthService(uiapp);
+
+            // A failed check returns before any transaction or dialog, so no activity entry is
+            // created.
+            if (!_oLicenseManager.CheckLicenseAndLogin())
+            {
+                return Result.Cancelled;
+            }
+
+            try
+            {
+                using (TransactionGroup tGroup = new TransactionGroup(doc))
+                {
+                    tGroup.Start("Export DWG file");
+
+                    // Transactions committed here join the group and are undone below.
+                    ExportDWGoption.CreateAppExportSettings(doc);
+
+                    PribenexSheetsTo1DwgVm viewModel = new PribenexSheetsTo1DwgVm(uiapp);
+                    PribenexSheetsTo1DwgWd ModalWindow = new PribenexSheetsTo1DwgWd(viewModel);
+                    // Owning the dialog by Revit's window keeps it above Revit.
+                    new WindowInteropHelper(ModalWindow).Owner = revitWindow;
+                    bool? rst = ModalWindow.ShowDialog();
+
+                    // A null or empty error report gets a placeholder before logging.
+                    if (string.IsNullOrEmpty(PluginActivityService.ReportError))
+                    {
+                        PluginActivityService.ReportError = "No Error ♥";
+                    }
+
+                    // Rolls back whatever the dialog returned; rst is never read.
+                    tGroup.RollBack();
+                }
+                doc.Dispose();
+                var log = new PluginActivityService("1-layout");
+                return Result.Cancelled;
+            }
+            catch (Exception e)
+            {
+                // Logs the same entry as the normal path; the exception itself is not recorded.
+                var log = new PluginActivityService("1-layout");
+                return Result.Cancelled;
+            }
+        }
+    }
+}
