@@ -1,5 +1,4 @@
 using Autodesk.AutoCAD.Runtime;
-using LanvoRo.MainCommands;
 using LanvoRo.Support;
 
 namespace LanvoRo.Commands

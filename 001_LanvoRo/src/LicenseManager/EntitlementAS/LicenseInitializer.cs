@@ -1,3 +1,7 @@
+/*
+ * Holds a license path and a trial path and forwards them to RetrieveLic.InitializeAsync when
+ * initialization is awaited.
+ */
 using System;
 
 using LicenseManagerForRvt.Helpers;
@@ -10,6 +14,9 @@ namespace LanvoRo.LicenseManager.EntitlementAS
         private readonly string _licPath;
         private readonly string _trialPath;
 
+        /// <summary>
+        /// Paths are stored as given, with no checks.
+        /// </summary>
         public LicenseInitializer(string licPath,string trialPath)
         {
             _licPath = licPath;

@@ -1,0 +1,100 @@
+// Stand-in for the AutoCAD .NET API (Autodesk.AutoCAD.ApplicationServices), written for this
+// project's build and tests; it is not Autodesk's library. See stubs/README.md.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
+
+namespace Autodesk.AutoCAD.ApplicationServices
+{
+    /// <summary>A drawing open in the host; SendStringToExecute queues command lines for the host to run.</summary>
+    public class Document
+    {
+        internal Document(Database database)
+        {
+            Database = database;
+            Editor = new Editor(this);
+        }
+
+        public Database Database { get; }
+
+        public Editor Editor { get; }
+
+        public string Name => Database.Filename;
+
+        internal Queue<string> Queued { get; } = new Queue<string>();
+
+        public DocumentLock LockDocument() => new DocumentLock();
+
+        public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand) =>
+            Queued.Enqueue(command);
+    }
+
+    /// <summary>Nothing else edits the drawing here, so the lock only has to be disposable (and nestable).</summary>
+    public sealed class DocumentLock : IDisposable
+    {
+        public void Dispose()
+        {
+        }
+    }
+
+    public class DocumentCollection
+    {
+        private Document _active;
+
+        /// <summary>Setting it also makes its database the working database.</summary>
+        public Document MdiActiveDocument
+        {
+            get => _active;
+            set
+            {
+                _active = value;
+                HostApplicationServices.WorkingDatabase = value?.Database;
+            }
+        }
+
+        public Document Open(string fileName, bool forReadOnly)
+        {
+            var database = new Database(false, false);
+            database.ReadDwgFile(fileName, FileShare.Read, true, "");
+            return new Document(database);
+        }
+    }
+}
+
+namespace Autodesk.AutoCAD.ApplicationServices.Core
+{
+    public static class Application
+    {
+        private static readonly Dictionary<string, object> SystemVariables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+        public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
+
+        /// <summary>TILEMODE follows the active drawing's layout tab; any other variable that was never set reads null.</summary>
+        public static object GetSystemVariable(string name)
+        {
+            if (string.Equals(name, "TILEMODE", StringComparison.OrdinalIgnoreCase))
+            {
+                return LayoutManager.Current.CurrentLayout == "Model" ? (short)1 : (short)0;
+            }
+
+            return SystemVariables.TryGetValue(name, out object value) ? value : null;
+        }
+
+        /// <summary>TILEMODE 1 makes the Model tab current, 0 the first sheet layout.</summary>
+        public static void SetSystemVariable(string name, object value)
+        {
+            if (string.Equals(name, "TILEMODE", StringComparison.OrdinalIgnoreCase))
+            {
+                LayoutManager.Current.CurrentLayout = Convert.ToInt32(value) == 1
+                    ? "Model"
+                    : HostApplicationServices.WorkingDatabase.Live<Layout>().Where(l => l.TabOrder > 0).OrderBy(l => l.TabOrder).First().LayoutName;
+                return;
+            }
+
+            SystemVariables[name] = value;
+        }
+    }
+}
