@@ -49,9 +49,9 @@ namespace LanvoRo
         public virtual string LsHelp => "https://vendor.example/lanvoro-payment-help-faq/";
 
         /// <summary>
-        /// LsHelp already ends in '/', so the result contains "//#trial-activation".
+        /// LsHelp already ends in '/', so the anchor follows it directly.
         /// </summary>
-        public virtual string LsHelpTrial => LsHelp + "/#trial-activation";
+        public virtual string LsHelpTrial => LsHelp + "#trial-activation";
 
         public virtual string LsTrialSub => "https://vendor.example/Lemon_Trial";
 

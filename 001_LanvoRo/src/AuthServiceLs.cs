@@ -22,8 +22,8 @@ namespace LanvoRo
         {
             // The 'as string' cast gives null when the variable is not a string, for example when
             // the user is not signed in.
-            UserName = Application.GetSystemVariable("ONLINEUSERID") as string;
-            LoginUserId = Application.GetSystemVariable("ONLINEUSERNAME") as string;
+            UserName = Application.GetSystemVariable("ONLINEUSERNAME") as string;
+            LoginUserId = Application.GetSystemVariable("ONLINEUSERID") as string;
         }
 
         public bool Execute()

@@ -72,7 +72,26 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
 
         public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
 
-        /// <summary>TILEMODE follows the active drawing's layout tab; any other variable that was never set reads null.</summary>
+        /// <summary>The host program's main window; its handle owns the add-in's modeless windows.</summary>
+        public static Windows.Window MainWindow { get; } = new Windows.Window();
+
+        /// <summary>Shows the window as a dialog of the host and returns its result.</summary>
+        public static bool? ShowModalWindow(System.Windows.Window formToShow) => formToShow.ShowDialog();
+
+        /// <summary>Shows the window beside the host's, which stays usable.</summary>
+        public static void ShowModelessWindow(IntPtr owner, System.Windows.Window formToShow)
+        {
+            new System.Windows.Interop.WindowInteropHelper(formToShow).Owner = owner;
+            formToShow.Show();
+        }
+
+        public static void ShowModelessWindow(System.Windows.Window formToShow) => formToShow.Show();
+
+        /// <summary>
+        /// TILEMODE follows the active drawing's layout tab; any other variable that was never set
+        /// reads null. No Autodesk account is signed in to this host, so ONLINEUSERID and
+        /// ONLINEUSERNAME read null, as they do in the real host when nobody is signed in.
+        /// </summary>
         public static object GetSystemVariable(string name)
         {
             if (string.Equals(name, "TILEMODE", StringComparison.OrdinalIgnoreCase))

@@ -8,8 +8,8 @@ namespace LanvoRo.LicenseAutoCAD
     public class AuthService
     {
         
-        public static string UserName => Application.GetSystemVariable("ONLINEUSERID") as string;
-        public static string LoginUserId => Application.GetSystemVariable("ONLINEUSERNAME") as string;
+        public static string UserName => Application.GetSystemVariable("ONLINEUSERNAME") as string;
+        public static string LoginUserId => Application.GetSystemVariable("ONLINEUSERID") as string;
         private const string AutodeskAppId = "<AUTODESK_APP_ID>";
 
 
