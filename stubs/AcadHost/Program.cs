@@ -127,6 +127,7 @@ namespace AcadHost
             {
                 System.Exception cause = e is TargetInvocationException { InnerException: not null } ? e.InnerException : e;
                 Console.WriteLine($"{words[0]} failed: {cause.Message}");
+                Application.DocumentManager.MdiActiveDocument?.OnCommandEnded(words[0], cause is OperationCanceledException);
                 return false;
             }
         }

@@ -9,20 +9,34 @@ using Autodesk.AutoCAD.EditorInput;
 
 namespace Autodesk.AutoCAD.ApplicationServices
 {
-    /// <summary>A drawing open in the host; SendStringToExecute queues command lines for the host to run.</summary>
+    /// <summary>
+    /// A drawing open in the host; SendStringToExecute queues command lines for the host to run. A
+    /// new drawing has a title ("Drawing1.dwg") until it is named; an opened one is named by its file.
+    /// </summary>
     public class Document
     {
-        internal Document(Database database)
+        private readonly string _title;
+
+        internal Document(Database database, string title = null)
         {
             Database = database;
             Editor = new Editor(this);
+            _title = title;
         }
+
+        public event CommandEventHandler CommandCancelled;
+
+        public event CommandEventHandler CommandFailed;
 
         public Database Database { get; }
 
         public Editor Editor { get; }
 
-        public string Name => Database.Filename;
+        public string Name => _title ?? Database.Filename;
+
+        public bool IsNamedDrawing => _title == null;
+
+        public DatabaseServices.TransactionManager TransactionManager => Database.TransactionManager;
 
         internal Queue<string> Queued { get; } = new Queue<string>();
 
@@ -30,6 +44,10 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
         public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand) =>
             Queued.Enqueue(command);
+
+        /// <summary>The host tells that a command ended by cancel or by failure.</summary>
+        internal void OnCommandEnded(string globalCommandName, bool cancelled) =>
+            (cancelled ? CommandCancelled : CommandFailed)?.Invoke(this, new CommandEventArgs(globalCommandName));
     }
 
     /// <summary>Nothing else edits the drawing here, so the lock only has to be disposable (and nestable).</summary>
@@ -43,6 +61,11 @@ namespace Autodesk.AutoCAD.ApplicationServices
     public class DocumentCollection
     {
         private Document _active;
+
+        internal List<Document> Documents { get; } = new List<Document>();
+
+        /// <summary>How many new drawings were titled so far.</summary>
+        internal int Untitled { get; set; }
 
         /// <summary>Setting it also makes its database the working database.</summary>
         public Document MdiActiveDocument
@@ -59,7 +82,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
         {
             var database = new Database(false, false);
             database.ReadDwgFile(fileName, FileShare.Read, true, "");
-            return new Document(database);
+            var document = new Document(database);
+            Documents.Add(document);
+            return document;
         }
     }
 }
@@ -77,7 +102,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
         {
             if (string.Equals(name, "TILEMODE", StringComparison.OrdinalIgnoreCase))
             {
-                return LayoutManager.Current.CurrentLayout == "Model" ? (short)1 : (short)0;
+                return HostApplicationServices.WorkingDatabase.TileMode ? (short)1 : (short)0;
             }
 
             return SystemVariables.TryGetValue(name, out object value) ? value : null;
@@ -88,9 +113,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
         {
             if (string.Equals(name, "TILEMODE", StringComparison.OrdinalIgnoreCase))
             {
-                LayoutManager.Current.CurrentLayout = Convert.ToInt32(value) == 1
-                    ? "Model"
-                    : HostApplicationServices.WorkingDatabase.Live<Layout>().Where(l => l.TabOrder > 0).OrderBy(l => l.TabOrder).First().LayoutName;
+                HostApplicationServices.WorkingDatabase.TileMode = Convert.ToInt32(value) == 1;
                 return;
             }
 
