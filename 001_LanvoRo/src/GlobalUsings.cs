@@ -11,3 +11,5 @@ global using Autodesk.AutoCAD.EditorInput;
 global using Autodesk.AutoCAD.Geometry;
 global using MessageBoxButton = System.Windows.MessageBoxButton;
 global using MessageBoxImage = System.Windows.MessageBoxImage;
+// AcadInterop names the host's sheet set interop.
+global using AcadInterop = AcSmComponents;
