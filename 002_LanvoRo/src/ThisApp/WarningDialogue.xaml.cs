@@ -20,6 +20,7 @@ public partial class WarningDialogue : INotifyPropertyChanged
     {
         InitializeComponent();
         Icon = AppConfig.Instance.IconWindow;
+        MainWarning.Text = waringText;
     }
 
     public event PropertyChangedEventHandler PropertyChanged;
