@@ -9,8 +9,6 @@ using System.Windows;
 using LanvoRo.SendError;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.ApplicationServices;
-using LanvoRo.Auth;
-using LanvoRo.Update;
 
 namespace LanvoRo.LanvoRoConnect
 {

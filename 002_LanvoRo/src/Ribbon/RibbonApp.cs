@@ -8,9 +8,11 @@
 using Autodesk.Revit.UI;
 using LanvoRo.LicenseManager;
 using LanvoRo.LanvoRoConnect;
+using LanvoRo.Localization;
 using LanvoRo.MultiLayout;
 using LanvoRo.Settings;
 using System;
+using System.Diagnostics;
 using System.Reflection;
 using System.IO;
 
@@ -142,8 +144,20 @@ namespace LanvoRo.Ribbon
             panelBasic.AddItem(pushKey);
         }
 
+        /// <summary>
+        /// Loads the language saved by the language selector, as the AutoCAD add-in's start does;
+        /// a failure is only written to the debug output, so the ribbon is still built.
+        /// </summary>
         public static void OnStartupHelper(UIControlledApplication app)
         {
+            try
+            {
+                TranslationManager.LoadLanguage(LanguageConfigHelper.LoadLanguage());
+            }
+            catch (System.Exception ex)
+            {
+                Debug.WriteLine(ex);
+            }
         }
 
         /// <summary>
