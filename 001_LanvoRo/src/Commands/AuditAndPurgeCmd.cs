@@ -2,7 +2,6 @@ using System.Windows;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
-using MErrorLogger;
 using LanvoRo.Support;
 using LanvoRo.Windows;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;

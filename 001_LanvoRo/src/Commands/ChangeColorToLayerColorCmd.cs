@@ -3,7 +3,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
 
-using MErrorLogger;
 using LanvoRo.Support;
 using LanvoRo.Windows;
 

@@ -7,7 +7,7 @@ using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 namespace LanvoRo.Commands
 {
     /// <summary>
-    /// The ExtentsLayout constructor sets layout plots to extents.
+    /// The ZoomAllLayouts constructor sets layout plots to extents.
     /// </summary>
     public class ExtentsLayoutCmd : ICadCommand
     {
@@ -17,7 +17,7 @@ namespace LanvoRo.Commands
             LoadingWpf loading = new LoadingWpf();
             loading.GuideText.Text = "Repairing Layout Plot";
             Application.ShowModelessWindow(Application.MainWindow.Handle, loading);
-            var change = new ExtentsLayout();
+            var change = new ZoomAllLayouts(Application.DocumentManager.MdiActiveDocument);
             loading.Close();
         }
     }

@@ -1,7 +1,6 @@
 using System.Windows;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.Runtime;
-using MErrorLogger;
 using LanvoRo.SettingWindow;
 using LanvoRo.Support;
 using LanvoRo.Windows;

@@ -2,7 +2,6 @@ using Autodesk.AutoCAD.Runtime;
 using LanvoRo.Support;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using System.Windows;
-using MErrorLogger;
 using Autodesk.AutoCAD.ApplicationServices;
 
 namespace LanvoRo.Commands

@@ -79,7 +79,9 @@ namespace LanvoRo.Lib
                     }
 
                     // 4. Làm Trắng Background nền sau khi gom nhóm xong
-                    ChangeMtextBg(trans, brNestedList);
+                    // The first reference of every group is used, including the group without a
+                    // number that is skipped above.
+                    ChangeMtextBg(trans, brNestedList.Select(brList => brList.FirstOrDefault().BlockTableRecord));
 
                     // The rename and replace transactions are nested in this one, so their changes
                     // persist only when this commit runs.
@@ -115,15 +117,14 @@ namespace LanvoRo.Lib
             return $"TitleBlock_{numberId}";
         }
 
-        private static void ChangeMtextBg(Transaction transaction, List<List<BlockReference>> brNestedList)
+        /// <summary>
+        /// The MText background rule: each MText of the blocks loses its background fill.
+        /// </summary>
+        internal static void ChangeMtextBg(Transaction transaction, IEnumerable<ObjectId> blockIds)
         {
-            // The first reference of every group is used, including the group without a number
-            // that is skipped above.
-            var brLists = brNestedList.Select(brList => brList.FirstOrDefault()).ToList();
-
-            foreach (var br in brLists)
+            foreach (var blockId in blockIds)
             {
-                BlockTableRecord btr = (BlockTableRecord)transaction.GetObject(br.BlockTableRecord, OpenMode.ForRead);
+                BlockTableRecord btr = (BlockTableRecord)transaction.GetObject(blockId, OpenMode.ForRead);
                 foreach (var id in btr)
                 {
                     // Erased entities are not opened, but entities on locked layers are.

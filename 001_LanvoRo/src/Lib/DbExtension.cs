@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 
 namespace LanvoRo.Lib
@@ -6,10 +8,11 @@ namespace LanvoRo.Lib
     /// Short forms for opening drawing objects as a given type. GetObjectAs and TryGetObjectAs go
     /// through the top transaction of the object's database; OpenAs and TryOpenAs open without one,
     /// so their result is disposed by the caller. The Try forms return null when the object is not a T.
+    /// GetObjectAs opens for write unless told otherwise: its callers change what it returns.
     /// </summary>
     public static class DbExtension
     {
-        public static T GetObjectAs<T>(this ObjectId id, bool forWrite = false, bool openErased = false, bool forceOpenOnLockedLayer = false) where T : DBObject
+        public static T GetObjectAs<T>(this ObjectId id, bool forWrite = true, bool openErased = false, bool forceOpenOnLockedLayer = false) where T : DBObject
         {
             return (T)id.GetObject(Mode(forWrite), openErased, forceOpenOnLockedLayer);
         }
@@ -40,6 +43,13 @@ namespace LanvoRo.Lib
         public static bool IsFullyValid(this ObjectId id)
         {
             return id.IsValid && !id.IsEffectivelyErased;
+        }
+
+        /// <summary>The entities of every block: model space, the layouts and the block definitions.</summary>
+        public static IEnumerable<ObjectId> AllEntityIds(this Database db, Transaction tr)
+        {
+            var blockTable = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
+            return blockTable.Cast<ObjectId>().SelectMany(blockId => ((BlockTableRecord)tr.GetObject(blockId, OpenMode.ForRead)).Cast<ObjectId>());
         }
 
         /// <summary>Model space, opened without a transaction.</summary>

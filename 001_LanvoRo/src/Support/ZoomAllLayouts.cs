@@ -31,7 +31,7 @@ public class ZoomAllLayouts
         ExtentsLayouts(mdiActiveDocument);
     }
 
-    private List<string> GetSortedLayoutNames(Autodesk.AutoCAD.ApplicationServices.Document doc)
+    internal List<string> GetSortedLayoutNames(Autodesk.AutoCAD.ApplicationServices.Document doc)
     {
         var db = doc.Database;
         var layoutInfo = new List<(string Name, int TabOrder)>();

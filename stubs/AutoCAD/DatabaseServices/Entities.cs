@@ -156,6 +156,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         [JsonProperty]
         public bool BackgroundFill { get; set; }
 
+        /// <summary>The width the text wraps at; 0 = no wrapping.</summary>
+        [JsonProperty]
+        public double Width { get; set; }
+
         public string TextStyleName => NameOf(TextStyleId);
     }
 
