@@ -14,15 +14,16 @@ namespace LanvoRo.SettingWindow
         public GeneralSettingWd()
         {
             InitializeComponent();
-            // The window binds to its own properties. Defaults of true apply when the settings
-            // file is missing or unreadable, since ReadJson ignores every error.
-            this.DataContext = this;
             this.Icon = new BitmapImage(new Uri(Path.Combine(AppConfig.Instance.ImageFolder, "About.ico")));
             MainWindow.Title = "SETTINGS - VER: " + AppConfig.AssemVersion;
             MergeLayers = true;
             AutoAudit = true;
             GenSheetSetManager = true;
             ReadJson();
+            // The window binds to its own properties, which raise no change notice, so the
+            // binding starts once they are read. Defaults of true apply when the settings file is
+            // missing or unreadable, since ReadJson ignores every error.
+            this.DataContext = this;
         }
 
         private void SaveSettingsClick(object sender, RoutedEventArgs e)
