@@ -45,10 +45,8 @@ namespace LanvoRo.SettingWindow
             {
                 PrinterList.Add(str.DeviceName);
             }
-            // This overwrites the first device name with the "-Default-" entry instead of
-            // inserting it, so the first listed device can never be chosen. With no devices at
-            // all, index 0 throws.
-            PrinterList[0] = _default;
+            // "-Default-" comes first, before every device.
+            PrinterList.Insert(0, _default);
             SePrinter = PrinterList.First();
             SeSize = _default;
         }

@@ -148,9 +148,11 @@ namespace LanvoRo.Support
 
 			foreach (var groupedVp in list)
 			{
-				// Only the first viewport of each group is erased, so three stacked viewports
-				// leave two.
-				groupedVp.FirstOrDefault()?.Erase();
+				// All but one viewport of each stack are erased.
+				foreach (var vp in groupedVp.Skip(1))
+				{
+					vp.Erase();
+				}
 			}
 		}
 	}
