@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
@@ -73,10 +74,9 @@ namespace AcadHost
             foreach (string commandLine in args.Skip(1))
             {
                 failed |= !Run(commandLine, commands);
-                Document active = Application.DocumentManager.MdiActiveDocument;
-                while (active.Queued.Count > 0)
+                while (Application.DocumentManager.MdiActiveDocument.Queued.Count > 0)
                 {
-                    failed |= !Run(active.Queued.Dequeue(), commands);
+                    failed |= !Run(Application.DocumentManager.MdiActiveDocument.Queued.Dequeue(), commands);
                 }
             }
 
@@ -98,27 +98,58 @@ namespace AcadHost
             }
         }
 
+        /// <summary>The host's own commands that a command line or a script may hold among the add-in's.</summary>
+        private static readonly HashSet<string> HostCommands = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "AUDIT", "ZOOM", "FILEDIA", "DYNMODE", "CTAB", "EXPORTLAYOUT", "SCRIPT"
+        };
+
         /// <summary>
-        /// Runs one command line: an add-in command by its name (a leading '.' or '_' may precede
-        /// it), else a command of the host's own with the rest of the line as its input.
+        /// Runs a command line as the host reads typed input and scripts: words are separated by
+        /// spaces and line ends ("..." keeps its spaces), and each command takes the words up to the
+        /// next command as its answers.
         /// </summary>
         private static bool Run(string commandLine, Dictionary<string, MethodInfo> commands)
         {
-            string[] words = commandLine.Split(new[] { ' ', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length == 0) return true;
+            string[] words = Regex.Matches(commandLine, "\"([^\"]*)\"|(\\S+)").Cast<Match>()
+                .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value).ToArray();
+            bool ok = true;
+            for (int i = 0; i < words.Length;)
+            {
+                int first = i++;
+                while (i < words.Length && Find(words[i], commands) == null && !HostCommands.Contains(words[i].TrimStart('_', '.', '-'))) i++;
+                ok &= Run(words[first], words.Skip(first + 1).Take(i - first - 1).ToArray(), commands);
+            }
 
-            Console.WriteLine($"\nCommand: {words[0]}");
+            return ok;
+        }
+
+        private static MethodInfo Find(string word, Dictionary<string, MethodInfo> commands) =>
+            commands.TryGetValue(word.TrimStart('.'), out MethodInfo method) || commands.TryGetValue(word.TrimStart('.', '_'), out method) ? method : null;
+
+        /// <summary>
+        /// Runs one command: an add-in command by its name (a leading '.' or '_' may precede it), the
+        /// host's SCRIPT (the named script file, read as a command line), else a command of the
+        /// host's own with its answers.
+        /// </summary>
+        private static bool Run(string name, string[] answers, Dictionary<string, MethodInfo> commands)
+        {
+            Console.WriteLine($"\nCommand: {name}");
             try
             {
-                if (commands.TryGetValue(words[0].TrimStart('.'), out MethodInfo method)
-                    || commands.TryGetValue(words[0].TrimStart('.', '_'), out method))
+                MethodInfo method = Find(name, commands);
+                if (method != null)
                 {
                     object target = method.IsStatic ? null : Activator.CreateInstance(method.DeclaringType);
                     method.Invoke(target, null);
                 }
+                else if (string.Equals(name.TrimStart('_', '.', '-'), "SCRIPT", StringComparison.OrdinalIgnoreCase))
+                {
+                    return Run(File.ReadAllText(answers[0]), commands);
+                }
                 else
                 {
-                    Application.DocumentManager.MdiActiveDocument.Editor.Command(words);
+                    Application.DocumentManager.MdiActiveDocument.Editor.Command(new object[] { name }.Concat(answers).ToArray());
                 }
 
                 return true;
@@ -126,8 +157,8 @@ namespace AcadHost
             catch (System.Exception e)
             {
                 System.Exception cause = e is TargetInvocationException { InnerException: not null } ? e.InnerException : e;
-                Console.WriteLine($"{words[0]} failed: {cause.Message}");
-                Application.DocumentManager.MdiActiveDocument?.OnCommandEnded(words[0], cause is OperationCanceledException);
+                Console.WriteLine($"{name} failed: {cause.Message}");
+                Application.DocumentManager.MdiActiveDocument?.OnCommandEnded(name, cause is OperationCanceledException);
                 return false;
             }
         }

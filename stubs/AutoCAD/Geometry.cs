@@ -43,6 +43,8 @@ namespace Autodesk.AutoCAD.Geometry
         public Vector3d GetVectorTo(Point3d point) => new Vector3d(point.X - X, point.Y - Y, point.Z - Z);
 
         public override string ToString() => $"({X},{Y},{Z})";
+
+        public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
     }
 
     public struct Vector3d
