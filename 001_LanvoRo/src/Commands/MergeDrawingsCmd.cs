@@ -1,6 +1,5 @@
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.Runtime;
-using MErrorLogger;
 using LanvoRo.MainCommands;
 using LanvoRo.Support;
 using LanvoRo.Windows;

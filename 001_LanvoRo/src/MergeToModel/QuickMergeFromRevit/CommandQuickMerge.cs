@@ -1,5 +1,4 @@
 using Autodesk.AutoCAD.ApplicationServices;
-using LanvoRo.AutoCommands.MergeAndScaleDWG.Commands.QuickMerge;
 using LanvoRo.LanvoRoMessageBox;
 using LanvoRo.ThisApp;
 using LanvoRo.Windows;
