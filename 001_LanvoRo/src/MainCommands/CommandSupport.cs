@@ -670,13 +670,8 @@ namespace LanvoRo.MainCommands
             if (layout.ModelType) return false;
 
             // 3. Filter by allowed names (if not in auto mode)
-            string prefix = TranslationManager.Translate("Prog_RegenLayout", "REGENERATING LAYOUT");
-            // The layout name is cut to the length of the translated progress text before it is
-            // looked up in _layoutNames, so only names that match within that length are
-            // configured when not in auto mode.
-            string trimmedName = TrimLayoutName(layout.LayoutName, prefix.Length);
-
-            if (!AutoRunCmd() && !_layoutNames.Contains(trimmedName))
+            // The whole layout name is looked up in _layoutNames, the names of the merged files.
+            if (!AutoRunCmd() && !_layoutNames.Contains(layout.LayoutName))
             {
                 return false;
             }
@@ -750,12 +745,6 @@ namespace LanvoRo.MainCommands
         }
 
         // --- Helper & Static Methods ---
-
-        private static string TrimLayoutName(string name, int maxLength)
-        {
-            if (string.IsNullOrEmpty(name)) return string.Empty;
-            return name.Length > maxLength ? name.Substring(0, maxLength) : name;
-        }
 
         private void HandlePostProcessing(ProgressWindow progressWindow, Document doc, Database db)
         {

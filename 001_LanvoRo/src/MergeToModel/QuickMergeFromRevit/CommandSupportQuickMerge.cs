@@ -261,10 +261,8 @@ namespace LanvoRo.MergeToModel.QuickMergeFromRevit
                 // kept as long as its name does not end in 1 or 2.
                 if (layout.ModelType) return false; // Skip original 'Model' tab
 
-                // The name is cut to the length of "REGENERATING LAYOUT", which is 19 characters,
-                // before matching; file names longer than that never match the stored full names.
-                string trimmedName = TrimLayoutName(layout.LayoutName, "REGENERATING LAYOUT".Length);
-                if (!_layoutNames.Contains(trimmedName))
+                // The whole name is matched against the stored file names.
+                if (!_layoutNames.Contains(layout.LayoutName))
                 {
                     return false;
                 }
@@ -281,11 +279,6 @@ namespace LanvoRo.MergeToModel.QuickMergeFromRevit
             string numStr = ExtractLastNumbers(layout.LayoutName);
             // If the number is 1 or 2, it is a default layout we want to delete
             return int.TryParse(numStr, out int num) && num > 0 && num <= 2;
-        }
-        private static string TrimLayoutName(string name, int maxLength)
-        {
-            if (string.IsNullOrEmpty(name)) return string.Empty;
-            return name.Length > maxLength ? name.Substring(0, maxLength) : name;
         }
         private static string ExtractLastNumbers(string input)
         {
