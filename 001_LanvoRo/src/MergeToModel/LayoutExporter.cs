@@ -60,6 +60,9 @@ namespace LanvoRo.MergeToModel
                 // Only an explicit false aborts; a null result from ShowDialog still lets the
                 // export go ahead.
                 if (result == false) return;
+
+                // The dialog has just written the user's choice to the scale-list file.
+                ReadLayoutScaleInfo();
             }
 
             // Determine export directory 
