@@ -1,5 +1,6 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using System;
+using System.Linq;
 
 namespace LanvoRo.Lib
 {
@@ -24,16 +25,12 @@ namespace LanvoRo.Lib
         // 去掉以 $ 分隔的前两段文字
         private string GetUniqName(string fullName)
         {
-            string tempString = String.Empty;
             string[] stringList = fullName.Split('$');
-            // The remaining segments are joined without '$'. For example, "a$b$c$d" gives "cd",
-            // and a name with fewer than three segments gives an empty string.
-            for (int i = 2; i < stringList.Length; i++)
-            {
-                tempString += stringList[i];
-            }
+            // A name with fewer than three segments is its own unique name; the rest is joined
+            // with '$' again, so "a$b$c$d" gives "c$d".
+            if (stringList.Length < 3) return fullName;
 
-            return tempString;
+            return string.Join("$", stringList.Skip(2));
         }
     }
 }
