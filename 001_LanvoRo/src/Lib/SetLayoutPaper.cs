@@ -175,6 +175,7 @@ namespace LanvoRo.Lib
                 {
                     curMatch = mediaName;
                     curOffset = offset;
+                    curRotation = PlotRotation.Degrees000;
                     if (pageWidth < pageHeight)
                     {
                         if (mWidth > mHeight)
