@@ -34,8 +34,10 @@ namespace LanvoRo.Lib
         public bool GenSheetSetManager;
         public bool HiddenViewport;
         public bool MergeLayers;
+        public bool NoMerging;
         public double Offset;
         public string OffsetUnit;
+        public bool OpenFile2;
         public System.Collections.Generic.List<string> OrientationList;
         public System.Collections.Generic.List<double> PaperHeightList;
         public System.Collections.Generic.List<double> PaperWidthList;

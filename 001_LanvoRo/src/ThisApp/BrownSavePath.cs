@@ -101,6 +101,21 @@ namespace LanvoRo.ThisApp
             return false;
         }
 
+        /// <summary>
+        /// Picks a folder (the export windows' output folder) and stores it in FolderPathX.
+        /// </summary>
+        public bool BrownFolder()
+        {
+            using (var dialog = new System.Windows.Forms.FolderBrowserDialog())
+            {
+                dialog.Description = "Select output folder";
+                dialog.SelectedPath = FolderPathX ?? "";
+                if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) return false;
+                FolderPathX = dialog.SelectedPath;
+                return true;
+            }
+        }
+
         public bool BrownOpenDwg()
         {
             OpenFileDialog dialog = new OpenFileDialog();

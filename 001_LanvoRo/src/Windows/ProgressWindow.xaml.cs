@@ -45,13 +45,40 @@ namespace LanvoRo.Windows
         [DllImport("user32.dll", EntryPoint = "SetWindowLong")]
         public static extern int SetWindowLong(nint hwnd, int index, int newStyle);
 
-        public ProgressWindow()
+        /// <summary>
+        /// False for the Revit callers: no AutoCAD warning or crash watch, and the window takes
+        /// clicks.
+        /// </summary>
+        private readonly bool _forAutoCad;
+
+        public ProgressWindow() : this(true)
+        {
+        }
+
+        /// <summary>
+        /// The Revit flavour (forAutoCad false) shows the Status and Percent of the progress data it
+        /// is bound to (its DataContext), and a Cancel button once it is bound; the caller handles
+        /// the click.
+        /// </summary>
+        public ProgressWindow(bool forAutoCad)
         {
             InitializeComponent();
-            SetupLanguage();
-            // Created stopped, and only started once the window has loaded.
-            _backgroundCrashTimer = new Timer(CheckForCrash_Callback, null, Timeout.Infinite, Timeout.Infinite);
-            Loaded += ProgressWindow_Loaded;
+            _forAutoCad = forAutoCad;
+            if (forAutoCad)
+            {
+                SetupLanguage();
+                // Created stopped, and only started once the window has loaded.
+                _backgroundCrashTimer = new Timer(CheckForCrash_Callback, null, Timeout.Infinite, Timeout.Infinite);
+                Loaded += ProgressWindow_Loaded;
+            }
+            else
+            {
+                lblWarningInteraction.Visibility = Visibility.Collapsed;
+                // Keeps the Status binding, which replaces this text once data is bound.
+                TbProgress.SetCurrentValue(System.Windows.Controls.TextBlock.TextProperty, TranslationManager.Translate("Msg_Preparing", "Preparing..."));
+                BtnCancel.Content = TranslationManager.Translate("Common_BtnCancel", "CANCEL");
+                DataContextChanged += (s, e) => BtnCancel.Visibility = e.NewValue == null ? Visibility.Collapsed : Visibility.Visible;
+            }
             Closed += ProgressWindow_Closed;
         }
 
@@ -143,7 +170,7 @@ namespace LanvoRo.Windows
         protected override void OnSourceInitialized(EventArgs e)
         {
             base.OnSourceInitialized(e);
-            EnableClickThrough();
+            if (_forAutoCad) EnableClickThrough();
         }
 
         /// <summary>
