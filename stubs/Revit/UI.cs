@@ -70,6 +70,12 @@ namespace Autodesk.Revit.UI
         internal List<RevitCommandId> Posted { get; } = new List<RevitCommandId>();
 
         public void PostCommand(RevitCommandId commandId) => Posted.Add(commandId);
+
+        /// <summary>Raised when Revit has nothing to do: after a command, and after each posted one, ends.</summary>
+        public event EventHandler<Events.IdlingEventArgs> Idling;
+
+        /// <summary>The host's part: Revit has become idle.</summary>
+        internal void RaiseIdling() => Idling?.Invoke(this, new Events.IdlingEventArgs());
     }
 
     public class UIDocument
@@ -277,6 +283,16 @@ namespace Autodesk.Revit.UI
     public class SplitButtonData : PulldownButtonData
     {
         public SplitButtonData(string name, string text) : base(name, text)
+        {
+        }
+    }
+}
+
+namespace Autodesk.Revit.UI.Events
+{
+    public class IdlingEventArgs : EventArgs
+    {
+        internal IdlingEventArgs()
         {
         }
     }

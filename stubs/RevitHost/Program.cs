@@ -3,8 +3,8 @@
 // Usage: RevitHost <project file> [<button text or name>]
 // Loads ExportSheetsToDwg.dll from its own folder, starts the add-in (LanvoRo.Ribbon.RibbonApp) and
 // prints its ribbon buttons, opens the project (the stand-in's JSON project file) as the active
-// document, runs the command class that the named button holds and prints its result and the
-// commands it posted, then ends the add-in.
+// document, runs the command class that the named button holds and prints its result, then the
+// commands it posted, each ending before Revit is idle again, then ends the add-in.
 using System;
 using System.IO;
 using System.Linq;
@@ -52,7 +52,7 @@ namespace RevitHost
                 else
                 {
                     failed |= !Call(button.Text, () => Run(button, uiApplication));
-                    uiApplication.Posted.ForEach(id => Console.WriteLine($"Posted: {id.Name}"));
+                    RunPosted(uiApplication);
                 }
             }
 
@@ -69,6 +69,21 @@ namespace RevitHost
             Result result = command.Execute(new ExternalCommandData(uiApplication), ref message, new ElementSet());
             if (message.Length > 0) Console.WriteLine(message);
             return result;
+        }
+
+        /// <summary>
+        /// Runs what the command posted, in order, as Revit does once the command has returned: each
+        /// posted command is printed and ends at once (Revit's own dialogs have no body here, and a
+        /// posted ribbon button is only listed), then Revit is idle again. What is posted meanwhile
+        /// comes after it.
+        /// </summary>
+        private static void RunPosted(UIApplication uiApplication)
+        {
+            for (int i = 0; i < uiApplication.Posted.Count; i++)
+            {
+                Console.WriteLine($"Posted: {uiApplication.Posted[i].Name}");
+                uiApplication.RaiseIdling();
+            }
         }
 
         /// <summary>Prints what the call returns, or why it failed.</summary>

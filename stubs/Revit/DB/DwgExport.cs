@@ -186,9 +186,11 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>
-    /// Writes a view as a drawing of the AutoCAD stand-in (stubs/README.md): layer 0, an empty
-    /// model space, and one paper layout named "&lt;number&gt; - &lt;name&gt;" holding a viewport for
-    /// each viewport on the sheet, its paper size (PlotPaperSize, mm) taken from the sheet's title block.
+    /// Writes a view as a drawing of the AutoCAD stand-in (stubs/README.md): layer 0, the Standard
+    /// text and dimension styles, an empty model space, and one paper layout named
+    /// "&lt;number&gt; - &lt;name&gt;" whose paper size (PlotPaperSize, mm) is the sheet's title block.
+    /// The layout holds the sheet's own viewport, then one viewport for each viewport on the sheet,
+    /// side by side across the paper, each showing its part at 1:1.
     /// </summary>
     internal static class DrawingFile
     {
@@ -203,24 +205,36 @@ namespace Autodesk.Revit.DB
             {
                 new { Type = "BlockTable", Handle = "1" },
                 new { Type = "LayerTable", Handle = "2" },
-                new { Type = "DBDictionary", Handle = "3" },
+                new { Type = "DBDictionary", Handle = "3", Name = "ACAD_LAYOUT" },
+                new { Type = "DBDictionary", Handle = "4", Name = "ACAD_PLOTSETTINGS" },
+                new { Type = "TextStyleTable", Handle = "5" },
+                new { Type = "DimStyleTable", Handle = "6" },
                 new { Type = "LayerTableRecord", Handle = "10", Owner = "2", Name = "0" },
+                new { Type = "TextStyleTableRecord", Handle = "11", Owner = "5", Name = "Standard" },
+                new { Type = "DimStyleTableRecord", Handle = "12", Owner = "6", Name = "Standard" },
                 new { Type = "BlockTableRecord", Handle = "20", Owner = "1", Name = "*Model_Space", LayoutId = "30" },
                 new { Type = "BlockTableRecord", Handle = "21", Owner = "1", Name = "*Paper_Space", LayoutId = "31" },
-                new { Type = "Layout", Handle = "30", Owner = "3", LayoutName = "Model", TabOrder = 0, BlockTableRecordId = "20" },
+                new { Type = "Layout", Handle = "30", Owner = "3", LayoutName = "Model", ModelType = true, TabOrder = 0, BlockTableRecordId = "20" },
                 new
                 {
                     Type = "Layout", Handle = "31", Owner = "3", LayoutName = layout, TabOrder = 1, BlockTableRecordId = "21",
-                    PlotPaperSize = new { X = width, Y = height }
+                    PlotConfigurationName = "None", PlotPaperSize = new { X = width, Y = height }
+                },
+                new
+                {
+                    Type = "Viewport", Handle = "40", Owner = "21", LayerId = "10", On = true,
+                    CenterPoint = new { X = width / 2, Y = height / 2, Z = 0 }, Width = width, Height = height
                 }
             };
-            int handle = 0x40;
-            foreach (Element viewport in new FilteredElementCollector(view.Document, view.Id).OfCategory(BuiltInCategory.OST_Viewports))
+            List<Element> viewports = new FilteredElementCollector(view.Document, view.Id).OfCategory(BuiltInCategory.OST_Viewports).ToList();
+            for (int i = 0; i < viewports.Count; i++)
             {
+                double partWidth = width / viewports.Count, x = partWidth * (i + 0.5);
                 objects.Add(new
                 {
-                    Type = "Viewport", Handle = (handle++).ToString("X"), Owner = "21", LayerId = "10",
-                    ViewTarget = new { X = 0, Y = 0, Z = 0 }, ViewCenter = new { X = width / 2, Y = height / 2 }, ViewHeight = height
+                    Type = "Viewport", Handle = (0x41 + i).ToString("X"), Owner = "21", LayerId = "10", On = true,
+                    CenterPoint = new { X = x, Y = height / 2, Z = 0 }, Width = partWidth, Height = height,
+                    ViewTarget = new { X = 0, Y = 0, Z = 0 }, ViewCenter = new { X = x, Y = height / 2 }, ViewHeight = height
                 });
             }
 
