@@ -23,6 +23,7 @@ using Autodesk.Revit.Exceptions;
 using Autodesk.Revit.UI;
 using LanvoRo.LanvoRoConnect;
 using LanvoRo.LanvoRoMessageBox;
+using LanvoRo.Lib;
 using LanvoRo.Others;
 using LanvoRo.SendError;
 using LanvoRo.SheetList;
@@ -125,15 +126,16 @@ namespace LanvoRo.MultiLayout
                 }
             }
             // Read the selection again, since the dialog may have changed it. The paper width,
-            // height and orientation lists are built from the same list, so they match ViewSheets
-            // in order and length.
+            // height and orientation lists hold the printable sheets only, the ones exported, so
+            // entry i belongs to the i-th sheet file that AutoCAD merges.
             var list = (from sheet in _viewModel.AllViewsExtension
                         where sheet.IsSelected
                         select sheet).ToList();
             ViewSheets = list.Select(v => v.View).ToList();
-            _paperWidthList = list.Select(s => s.PaperWidth).ToList();
-            _paperHeightList = list.Select(s => s.PaperHeight).ToList();
-            _orientationList = list.Select(s => s.OrientationStt).ToList();
+            var printable = list.Where(s => s.View.CanBePrinted).ToList();
+            _paperWidthList = printable.Select(s => s.PaperWidth).ToList();
+            _paperHeightList = printable.Select(s => s.PaperHeight).ToList();
+            _orientationList = printable.Select(s => s.OrientationStt).ToList();
             // The printer name comes from the document's current print manager setting, not from
             // the saved AutoCAD printer settings.
             _printerName = _viewModel.Doc.PrintManager.PrinterName;
@@ -784,7 +786,7 @@ namespace LanvoRo.MultiLayout
         private string _filePath;
         /// <summary>
         /// The paper and orientation lists are filled together in SelectingViews, one entry per
-        /// selected sheet, in the same order as ViewSheets.
+        /// selected printable sheet, in the order of the exported sheet files.
         /// </summary>
         private List<string> _orientationList;
         private List<double> _paperHeightList;

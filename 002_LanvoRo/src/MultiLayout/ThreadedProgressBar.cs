@@ -7,7 +7,7 @@
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using LanvoRo.MultiLayout;
+using LanvoRo.Windows;
 
 namespace LanvoRo.MultiLayout
 {
@@ -23,7 +23,8 @@ namespace LanvoRo.MultiLayout
 
             _uiThread = new Thread(() =>
             {
-                _window = new ProgressWindow();
+                // The Revit flavour: it takes clicks, so Cancel can be pressed.
+                _window = new ProgressWindow(false);
                 _window.DataContext = Data; // Bind to the data object
                 _window.ProgressBar.Maximum = 100;
                 _window.BtnCancel.Click += (s, e) =>

@@ -14,6 +14,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using LanvoRo.LanvoRoConnect;
 using LanvoRo.LanvoRoMessageBox;
+using LanvoRo.Lib;
 using LanvoRo.MultiLayout;
 using LanvoRo.Others;
 using LanvoRo.SendError;
@@ -34,7 +35,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using AppConfig = LanvoRo.LanvoRoConnect.AppConfig;
 using MessageBox = System.Windows.MessageBox;
 
 #endregion

@@ -15,7 +15,6 @@ using Autodesk.Revit.DB;
 using LanvoRo.SheetList;
 using LanvoRo.ThisApp;
 using Newtonsoft.Json;
-using Ookii.Dialogs.Wpf;
 
 // ReSharper disable UseObjectOrCollectionInitializer
 

@@ -309,7 +309,7 @@ namespace LanvoRo.SheetList
     /// One sheet row of the list: it wraps a ViewSheet and carries the texts, icon paths and paper
     /// data that the grid shows.
     /// </summary>
-    public class ViewExtensionSheet : LanvoRo.Others.ViewModelBase
+    public class ViewExtensionSheet : LanvoRo.Support.ViewModelBase
     {
         #region Public Properties / Fields
 

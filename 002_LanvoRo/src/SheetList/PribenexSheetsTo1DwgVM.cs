@@ -9,6 +9,7 @@
 #region
 
 using LanvoRo.Others;
+using LanvoRo.Support;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -13,9 +13,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using LanvoRo.LanvoRoMessageBox;
-using LanvoRo.WPF;
-using ApsModel.Model;
-using ExportSheetsToDwg;
+using LanvoRo.Windows;
 using Newtonsoft.Json;
 using LanvoRo;
 using System.Collections.ObjectModel;
@@ -24,8 +22,7 @@ using Autodesk.Revit.DB;
 using LanvoRo.SheetList.SortSheetWd;
 using LanvoRo.ThisApp;
 using System.Threading.Tasks;
-using ApsModel.Helpers;
-using LanvoRo.Base.RevitUtils;
+using LanvoRo.DataGridLib;
 using System.Windows.Input;
 using System.Windows.Media;
 
@@ -136,6 +133,7 @@ namespace LanvoRo.SheetList
                                 new AlphanumericComparer()).ToList();
 
                         await PopulateDataGrid(sortedList);
+                        ReadJson();
                         progressWindow.Close();
 
                         return;
@@ -251,7 +249,7 @@ namespace LanvoRo.SheetList
         /// </summary>
         private async Task LoadAllSheets()
         {
-            WaitingWindow waitingWindow = new WaitingWindow();
+            LoadingWpf waitingWindow = new LoadingWpf();
             waitingWindow.Owner = this;
 
             try
@@ -629,6 +627,8 @@ namespace LanvoRo.SheetList
                 dep = VisualTreeHelper.GetParent(dep);
             return dep as DataGridRow;
         }
+
+        private static T FindVisualParent<T>(DependencyObject child) where T : DependencyObject => child.GetParent<T>();
 
         /// <summary>
         /// Pressing anywhere on a row outside a check box starts a drag at once, with no distance

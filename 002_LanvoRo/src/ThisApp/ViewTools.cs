@@ -1,7 +1,7 @@
 /*
  * Works out each sheet's paper size, height and width, and caches the three lists in a JSON file
  * matched by document title and sheet count. GetPaperSizeEachSheet first tries ReadSheetList and
- * returns the cached lists on a hit. Otherwise it rebuilds them from each sheet's first viewport
+ * returns the cached lists on a hit. Otherwise it rebuilds them from each sheet's title block
  * and saves them through WriteSheetList. The lists live in static fields, so every caller gets the
  * same list instances until the next rebuild.
  */
@@ -38,13 +38,14 @@ public static class ViewTools
         foreach (var vs in vsList)
             try
             {
-                var viewPort = new FilteredElementCollector(doc, vs.Id)
-                    .OfCategory(BuiltInCategory.OST_Viewports)
+                // SHEET_WIDTH and SHEET_HEIGHT are the title block's parameters.
+                var titleBlock = new FilteredElementCollector(doc, vs.Id)
+                    .OfCategory(BuiltInCategory.OST_TitleBlocks)
                     .WhereElementIsNotElementType().ToElements().FirstOrDefault();
 
-                // A sheet with no viewport, or one that cannot be printed, gets "?!" and zero
+                // A sheet with no title block, or one that cannot be printed, gets "?!" and zero
                 // sizes.
-                if (viewPort is null || vs.CanBePrinted == false)
+                if (titleBlock is null || vs.CanBePrinted == false)
                 {
                     _sizeList.Add("?!");
                     _heightList.Add(0);
@@ -52,8 +53,8 @@ public static class ViewTools
                     continue;
                 }
 
-                var h = viewPort.get_Parameter(BuiltInParameter.SHEET_HEIGHT);
-                var w = viewPort.get_Parameter(BuiltInParameter.SHEET_WIDTH);
+                var h = titleBlock.get_Parameter(BuiltInParameter.SHEET_HEIGHT);
+                var w = titleBlock.get_Parameter(BuiltInParameter.SHEET_WIDTH);
                 var h0 = h.AsValueString();
                 var w0 = w.AsValueString();
                 var hw = $"{w0}x{h0}";
@@ -80,7 +81,7 @@ public static class ViewTools
     /// Tests run in order and the first hit wins, so "297x210" matches A4 before A3 is tried. A
     /// string that matches nothing comes back unchanged.
     /// </summary>
-    private static string GetPaperSize(string sheetSize)
+    internal static string GetPaperSize(string sheetSize)
     {
         return sheetSize.Contains("297") && sheetSize.Contains("210") ? "297x210 (A4)"
             : sheetSize.Contains("420") && sheetSize.Contains("297") ? "420x297 (A3)"
