@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using LanvoRo.Lib;
+using LanvoRo.MultiLayout;
+using LanvoRo.Settings;
+using LanvoRo.SheetList;
+using LanvoRo.SheetList.SortSheetWd;
+using LanvoRo.ThisApp;
+using Newtonsoft.Json;
+using Xunit;
+using Acad = Autodesk.AutoCAD.DatabaseServices;
+
+namespace LanvoRo.Tests
+{
+    /// <summary>
+    /// The Revit exports' rules that need no window: a sheet's export and what AutoCAD reads of it,
+    /// paper sizes, sort parameters and comparers, the hand-over files and the end of a posted
+    /// command. The sample project (stubs/RevitHost/Sample.json) is the active document.
+    /// </summary>
+    public class RevitExportTests : IDisposable
+    {
+        private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"lanvoro-{Guid.NewGuid():N}")).FullName;
+        private readonly UIApplication _uiApp = new UIApplication(new Autodesk.Revit.ApplicationServices.Application());
+
+        public RevitExportTests()
+        {
+            string project = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RevitSample.json");
+            _uiApp.ActiveUIDocument = new UIDocument(_uiApp, _uiApp.Application.OpenDocumentFile(project));
+        }
+
+        private Document Doc => _uiApp.ActiveUIDocument.Document;
+
+        public void Dispose() => Directory.Delete(_folder, true);
+
+        [Fact]
+        public void ASheetExportsWithTheAppSetupToADrawingThatAutoCadReadsWithItsLayoutAndViewports()
+        {
+            var group = new TransactionGroup(Doc);
+            group.Start("Multi-layout");
+            DWGExportOptions options = ExportDWGoption.CreateAppExportSettings(Doc);
+            var vm = new PribenexSheetsTo1DwgVm(_uiApp);
+            Assert.Equal(ExportDWGoption.AppExportSettings, vm.SelectedSL);
+
+            ViewSheet sheet = vm.AllView.Single(s => s.SheetNumber == "A201");
+            new ExportDWGoption(options, vm, sheet.Id, _folder, "A201 - Sections/East: West");
+            var db = new Acad.Database(false, true);
+            db.ReadDwgFile(Path.Combine(_folder, "A201 - Sections_East_ West.dwg"), FileShare.Read, true, "");
+            using (Acad.Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                var layouts = (Acad.DBDictionary)tr.GetObject(db.LayoutDictionaryId, Acad.OpenMode.ForRead);
+                var layout = (Acad.Layout)tr.GetObject(layouts.GetAt("A201 - Sections"), Acad.OpenMode.ForRead);
+                Assert.Equal((594, 420), (Math.Round(layout.PlotPaperSize.X), Math.Round(layout.PlotPaperSize.Y)));
+                Acad.ObjectId[] viewports = layout.GetViewports().ToArray();
+                Assert.Equal(3, viewports.Length);
+                Assert.Equal(1, ((Acad.Viewport)tr.GetObject(viewports[0], Acad.OpenMode.ForRead)).Number);
+                Assert.True(((Acad.Layout)tr.GetObject(layouts.GetAt("Model"), Acad.OpenMode.ForRead)).ModelType);
+            }
+
+            ViewSheet placeholder = vm.AllView.Single(s => !s.CanBePrinted);
+            Assert.Throws<Autodesk.Revit.Exceptions.ArgumentException>(() => new ExportDWGoption(options, vm, placeholder.Id, _folder, "X001"));
+
+            // The command rolls the group back: the app's setup lasts only while its window is open.
+            group.RollBack();
+            Assert.Null(ExportDWGSettings.FindByName(Doc, ExportDWGoption.AppExportSettings));
+        }
+
+        [Fact]
+        public void PaperSizesComeFromEachSheetsTitleBlockAndNameTheIsoSheet()
+        {
+            var vm = new PribenexSheetsTo1DwgVm(_uiApp);
+            try
+            {
+                ViewTools.GetPaperSizeEachSheet(Doc, vm.AllView);
+            }
+            catch (BadImageFormatException)
+            {
+                // Under Mono the sizes are worked out, but their cache file (AppConfig) cannot be written.
+            }
+
+            object Field(string name) => typeof(ViewTools).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Equal(new[] { "420x297 (A3)", "420x297 (A3)", "594x420 (A2)", "?!" }, (List<string>)Field("_sizeList"));
+            Assert.Equal(420, Math.Round(((List<double>)Field("_widthList"))[0] * 304.8));
+            Assert.Equal("297x210 (A4)", ViewTools.GetPaperSize("210x297"));
+            Assert.Equal("1190x840 (A0)", ViewTools.GetPaperSize("1190x840"));
+            Assert.Equal("500x300", ViewTools.GetPaperSize("500x300"));
+        }
+
+        [Fact]
+        public void SortParametersAreTheFirstSheetsOnesByNameBuiltInOnesByTheirId()
+        {
+            var vm = new PribenexSheetsTo1DwgVm(_uiApp);
+            List<SortParameter> parameters = InitParametersClass.InitParameters(vm.AllView);
+
+            Assert.Equal(new[] { "<None>", "Drawn By", "Sheet Name", "Sheet Number" }, parameters.Select(p => p.ParamName));
+            Assert.Equal((true, BuiltInParameter.SHEET_NUMBER), (parameters[3].IsBuiltIn, parameters[3].Bip));
+            Assert.Equal((false, BuiltInParameter.INVALID), (parameters[1].IsBuiltIn, parameters[1].Bip));
+            Assert.Equal(new[] { "<None>" }, InitParametersClass.InitParameters(new List<ViewSheet>()).Select(p => p.ParamName));
+        }
+
+        [Fact]
+        public void SheetNumbersCompareNaturally()
+        {
+            string[] numbers = { "A10", "a2", "A2.1", "_A1", "A02", "", null, "A-1" };
+            Array.Sort(numbers, StringLogicalComparer.Compare);
+            // Digits come before any other character at the same place, and with equal numbers
+            // more leading zeros come first.
+            Assert.Equal(new[] { null, "", "_A1", "A02", "a2", "A2.1", "A10", "A-1" }, numbers);
+
+            // AlphanumericComparer hands two strings to the Windows shell; null sorts first.
+            var comparer = new AlphanumericComparer();
+            Assert.Equal((0, -1, 1), (comparer.Compare(null, null), comparer.Compare(null, "A1"), comparer.Compare("A1", null)));
+        }
+
+        [Fact]
+        public void TheHandOverFilesAsTheRevitSideWritesThemAreReadByTheAutoCadClasses()
+        {
+            var job = JsonConvert.DeserializeObject<ExportSheetsClassForAcad>(@"{
+              ""RunAcadVisible"": true, ""RunAcadSilent"": false, ""NoMerging"": false,
+              ""SheetFiles"": [ ""D:\\Out\\Tower\\A101 - Plan.dwg"", ""D:\\Out\\Tower\\A201 - Sections.dwg"" ],
+              ""PaperWidthList"": [ 420.0, 594.0 ], ""PaperHeightList"": [ 297.0, 420.0 ], ""OrientationList"": [ ""L"", ""L"" ],
+              ""PrinterName"": ""PDF Printer"", ""ChangeColorEntity"": true, ""RasterToOle"": false, ""OpenFile2"": true,
+              ""ShowSettings"": true, ""FilePath"": ""D:\\Out\\Tower.dwg"", ""ProjectDir"": ""D:\\Out\\Tower"",
+              ""MergeLayers"": true, ""AutoAudit"": true, ""GenSheetSetManager"": false }");
+            Assert.True(job.RunAcadVisible && job.OpenFile2 && !job.NoMerging && job.MergeLayers);
+            Assert.Equal(job.SheetFiles.Count, job.PaperWidthList.Count);
+            Assert.Equal(@"D:\Out\Tower.dwg", job.FilePath);
+
+            var scales = JsonConvert.DeserializeObject<LayoutScaleInfo>(@"{
+              ""GetExactScale"": false, ""ForceScale"": true, ""KeepLayoutScale"": false, ""TemplatePath"": ""acadiso.dwt"",
+              ""IsAuto"": true, ""ProjectDir"": ""D:\\Out\\Tower"", ""FileName"": ""Tower"" }");
+            Assert.True(scales.IsAuto && scales.ForceScale);
+            Assert.Equal((@"D:\Out\Tower", "Tower", "acadiso.dwt"), (scales.ProjectDir, scales.FileName, scales.TemplatePath));
+        }
+
+        [Fact]
+        public void APostedCommandEndsWhenRevitIsIdleAgainOnce()
+        {
+            int ended = 0;
+            new RevitCommandEndedMonitor(_uiApp).CommandEnded += (s, e) => ended++;
+            _uiApp.PostCommand(RevitCommandId.LookupPostableCommandId(PostableCommand.DWGExportSettings));
+
+            _uiApp.RaiseIdling();
+            _uiApp.RaiseIdling();
+            Assert.Equal(1, ended);
+        }
+    }
+}
