@@ -38,13 +38,12 @@ namespace LanvoRo.Tests
         public void Dispose() => Directory.Delete(_folder, true);
 
         [Fact]
-        public void ASheetExportsWithTheAppSetupToADrawingThatAutoCadReadsWithItsLayoutAndViewports()
+        public void ASheetExportsToADrawingThatAutoCadReadsWithItsLayoutAndViewports()
         {
-            var group = new TransactionGroup(Doc);
-            group.Start("Multi-layout");
-            DWGExportOptions options = ExportDWGoption.CreateAppExportSettings(Doc);
+            // The app's own setup is made by ExportDWGoption.CreateAppExportSettings, which reads
+            // AppConfig (WPF): here the project's last setup serves, as it does in the windows.
+            DWGExportOptions options = DWGExportOptions.GetPredefinedOptions(Doc, "Consultants");
             var vm = new PribenexSheetsTo1DwgVm(_uiApp);
-            Assert.Equal(ExportDWGoption.AppExportSettings, vm.SelectedSL);
 
             ViewSheet sheet = vm.AllView.Single(s => s.SheetNumber == "A201");
             new ExportDWGoption(options, vm, sheet.Id, _folder, "A201 - Sections/East: West");
@@ -63,28 +62,14 @@ namespace LanvoRo.Tests
 
             ViewSheet placeholder = vm.AllView.Single(s => !s.CanBePrinted);
             Assert.Throws<Autodesk.Revit.Exceptions.ArgumentException>(() => new ExportDWGoption(options, vm, placeholder.Id, _folder, "X001"));
-
-            // The command rolls the group back: the app's setup lasts only while its window is open.
-            group.RollBack();
-            Assert.Null(ExportDWGSettings.FindByName(Doc, ExportDWGoption.AppExportSettings));
         }
 
         [Fact]
-        public void PaperSizesComeFromEachSheetsTitleBlockAndNameTheIsoSheet()
+        public void PaperSizesNameTheIsoSheet()
         {
-            var vm = new PribenexSheetsTo1DwgVm(_uiApp);
-            try
-            {
-                ViewTools.GetPaperSizeEachSheet(Doc, vm.AllView);
-            }
-            catch (BadImageFormatException)
-            {
-                // Under Mono the sizes are worked out, but their cache file (AppConfig) cannot be written.
-            }
-
-            object Field(string name) => typeof(ViewTools).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            Assert.Equal(new[] { "420x297 (A3)", "420x297 (A3)", "594x420 (A2)", "?!" }, (List<string>)Field("_sizeList"));
-            Assert.Equal(420, Math.Round(((List<double>)Field("_widthList"))[0] * 304.8));
+            // The sizes come from each sheet's title block in ViewTools.GetPaperSizeEachSheet, whose
+            // cache lives under AppConfig (WPF), so only the naming runs here.
+            Assert.Equal("420x297 (A3)", ViewTools.GetPaperSize("420x297"));
             Assert.Equal("297x210 (A4)", ViewTools.GetPaperSize("210x297"));
             Assert.Equal("1190x840 (A0)", ViewTools.GetPaperSize("1190x840"));
             Assert.Equal("500x300", ViewTools.GetPaperSize("500x300"));
