@@ -73,7 +73,7 @@ public partial class ConvertHatch
         // Natural sort: each digit run is padded to 10 places, so "P4" becomes "P0000000004" and
         // sorts before "P31". Patterns with the same FullName collapse to their first entry.
         HatchExtensions = new ObservableCollection<HatchExtension>(HatchExtensions
-            .DistinctBy(ext => ext.FullName)
+            .CusDistinctBy(ext => ext.FullName)
             .OrderBy(s => System.Text.RegularExpressions.Regex.Replace(s.FullName, @"(\d+)", match => match.Value.PadLeft(10, '0')))
             .ToList());
 

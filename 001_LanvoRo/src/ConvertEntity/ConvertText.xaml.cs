@@ -2,7 +2,6 @@ using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.DatabaseServices;
 using LanvoRo.Lib;
 using LanvoRo.Localization;
-using LanvoRo.MainBackGround;
 using LanvoRo.Support;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
