@@ -44,8 +44,8 @@ namespace LanvoRo.RasterToOLE
         // Biến Static lưu trữ trạng thái qua các lần gọi Command lặp lại
         private static Queue<ImageData> _pendingImages = new Queue<ImageData>();
         /// <summary>
-        /// Every source raster found is erased in the final cleanup, including images whose paste
-        /// failed.
+        /// The source rasters erased in the final cleanup: only those whose OLE frame was found, so
+        /// an image whose paste failed stays.
         /// </summary>
         private static List<ObjectId> _imagesToDelete = new List<ObjectId>();
         private static ImageData _currentImage = null;
@@ -100,8 +100,6 @@ namespace LanvoRo.RasterToOLE
                                             Height = raster.Height,
                                             LayoutName = layout.LayoutName
                                         });
-
-                                        _imagesToDelete.Add(raster.Id);
                                     }
                                 }
                             }
@@ -219,8 +217,8 @@ namespace LanvoRo.RasterToOLE
                 {
                     DBObject obj = lastId.GetObject(OpenMode.ForWrite);
 
-                    // Only an OLE frame is resized and counted; if the paste produced anything
-                    // else, the count does not grow.
+                    // Only an OLE frame is resized and counted, and only then is its raster put on
+                    // the delete list; if the paste produced anything else, neither happens.
                     if (obj is Ole2Frame ole)
                     {
                         Point3d targetPos = new Point3d(
@@ -239,6 +237,7 @@ namespace LanvoRo.RasterToOLE
                         ole.TransformBy(Matrix3d.Displacement(vectorToMove));
 
                         _successCount++;
+                        _imagesToDelete.Add(_currentImage.ImageId);
                     }
                 }
                 // The top transaction is committed so the size and move are kept.
