@@ -3,6 +3,7 @@
 // stubs/README.md.
 // A sheet set is kept in memory and saved as the stand-in's own JSON sheet set file (not DST) to
 // the file it was created for, when it is created and when it is closed.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
@@ -106,12 +107,12 @@ namespace AcSmComponents
 
         public AcSmSheet ImportSheet(AcSmAcDbLayoutReference layoutRef) => new AcSmSheet(_database) { Layout = layoutRef };
 
-        /// <summary>Puts the component in before the other one, or last when there is none.</summary>
+        /// <summary>Puts the component in before the other one, or first when there is none.</summary>
         public void InsertComponent(IAcSmComponent newComp, IAcSmComponent beforeComp)
         {
             Components = Components ?? new List<AcSmComponent>();
             int index = Components.IndexOf(beforeComp as AcSmComponent);
-            Components.Insert(index < 0 ? Components.Count : index, (AcSmComponent)newComp);
+            Components.Insert(Math.Max(index, 0), (AcSmComponent)newComp);
         }
     }
 
