@@ -18,6 +18,8 @@ namespace AcadHost
 {
     public static class Program
     {
+        /// <summary>Single-threaded apartment, as the program's main thread: the clipboard and windows need it.</summary>
+        [STAThread]
         public static int Main(string[] args)
         {
             if (args.Length < 1)

@@ -131,10 +131,12 @@ namespace Autodesk.AutoCAD.EditorInput
         /// <summary>
         /// Runs a host command at once. The host's AUDIT is here: "_Y" (or "Y") fixes what it finds.
         /// ZOOM only changes what the screen shows, and no screen is kept here, so it changes nothing.
+        /// PASTECLIP, PAGESETUP and -OPENSHEETSET are in HostCommands.
         /// </summary>
         public void Command(params object[] parameter)
         {
             string name = parameter[0].ToString().TrimStart('_', '.', '-').ToUpperInvariant();
+            if (HostCommands.Run(_document, name, parameter)) return;
             if (name == "ZOOM") return;
             if (name != "AUDIT") throw new Runtime.Exception("eInvalidInput: unknown command " + name);
 
