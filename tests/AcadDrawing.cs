@@ -14,10 +14,10 @@ namespace LanvoRo.Tests
     /// </summary>
     internal sealed class AcadDrawing
     {
-        public AcadDrawing()
+        public AcadDrawing(string fixture = "Sample.json")
         {
             Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"lanvoro-{Guid.NewGuid():N}.json");
-            File.Copy(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sample.json"), Path);
+            File.Copy(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fixture), Path);
         }
 
         public string Path { get; }
