@@ -19,6 +19,8 @@ namespace AcadHost
 {
     public static class Program
     {
+        /// <summary>Single-threaded apartment, as the program's main thread: the clipboard and windows need it.</summary>
+        [STAThread]
         public static int Main(string[] args)
         {
             if (args.Length < 1)
@@ -101,7 +103,7 @@ namespace AcadHost
         /// <summary>The host's own commands that a command line or a script may hold among the add-in's.</summary>
         private static readonly HashSet<string> HostCommands = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "AUDIT", "ZOOM", "FILEDIA", "DYNMODE", "CTAB", "EXPORTLAYOUT", "SCRIPT"
+            "AUDIT", "ZOOM", "FILEDIA", "DYNMODE", "CTAB", "EXPORTLAYOUT", "SCRIPT", "PASTECLIP", "PAGESETUP", "OPENSHEETSET"
         };
 
         /// <summary>

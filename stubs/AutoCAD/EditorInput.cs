@@ -131,7 +131,7 @@ namespace Autodesk.AutoCAD.EditorInput
         /// <summary>
         /// Runs a host command at once. The host's AUDIT is here: "_Y" (or "Y") fixes what it finds.
         /// ZOOM only changes what the screen shows, and no screen is kept here, so it changes nothing.
-        /// FILEDIA, DYNMODE, CTAB and EXPORTLAYOUT are in HostCommands.
+        /// FILEDIA, DYNMODE, CTAB, EXPORTLAYOUT, PASTECLIP, PAGESETUP and -OPENSHEETSET are in HostCommands.
         /// </summary>
         public void Command(params object[] parameter)
         {

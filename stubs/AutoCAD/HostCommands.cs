@@ -1,6 +1,7 @@
 // Stand-in for commands of the AutoCAD program itself that the add-in types on its command line or
-// in its scripts (system variables, the current layout tab, EXPORTLAYOUT), written for this project's
-// runs and tests; it is not Autodesk's code. See stubs/README.md.
+// in its scripts (system variables, the current layout tab, EXPORTLAYOUT) or queues (PASTECLIP,
+// PAGESETUP, -OPENSHEETSET), written for this project's runs and tests; it is not Autodesk's code.
+// See stubs/README.md. Editor.Command runs them.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,6 +10,7 @@ using System.Linq;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
+using Newtonsoft.Json.Linq;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace Autodesk.AutoCAD.EditorInput
@@ -29,6 +31,15 @@ namespace Autodesk.AutoCAD.EditorInput
                     return true;
                 case "EXPORTLAYOUT":
                     ExportLayout(document.Database, Answer(name, parameter));
+                    return true;
+                case "PASTECLIP":
+                    PasteClip(document, parameter);
+                    return true;
+                case "PAGESETUP":
+                    document.Editor.WriteMessage("\nPAGESETUP: the page setup dialog is the program's own; none is shown here, the page setups stay as they are.");
+                    return true;
+                case "OPENSHEETSET":
+                    OpenSheetSet(document, string.Join(" ", parameter.Skip(1)).Trim().Trim('"'));
                     return true;
                 default:
                     return false;
@@ -79,6 +90,55 @@ namespace Autodesk.AutoCAD.EditorInput
             {
                 ((Entity)target.Open(mapping[id].Value, false)).TransformBy(transform);
             }
+        }
+
+        /// <summary>
+        /// Pastes the clipboard's image as an OLE object whose lower-left corner is the point given
+        /// ("x,y", else asked for), one drawing unit a pixel, in the current space. The clipboard is
+        /// the Windows one (it needs a display); with no image on it nothing is pasted.
+        /// </summary>
+        private static void PasteClip(Document document, object[] parameter)
+        {
+            Editor editor = document.Editor;
+            if (!System.Windows.Forms.Clipboard.ContainsImage())
+            {
+                editor.WriteMessage("\nThe clipboard holds no image: nothing pasted.");
+                return;
+            }
+
+            Point3d point;
+            if (parameter.Length > 1)
+            {
+                double[] xy = parameter[1].ToString().Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+                point = new Point3d(xy[0], xy[1], xy.Length > 2 ? xy[2] : 0);
+            }
+            else
+            {
+                PromptPointResult picked = editor.GetPoint(new PromptPointOptions("\nSpecify insertion point: "));
+                if (picked.Status != PromptStatus.OK) return;
+                point = picked.Value;
+            }
+
+            using (System.Drawing.Image image = System.Windows.Forms.Clipboard.GetImage())
+            {
+                Database db = document.Database;
+                ObjectId space = db.Live<Layout>().First(l => l.LayoutName == db.CurrentLayoutName).BlockTableRecordId;
+                ((BlockTableRecord)db.Find(space.HandleValue)).AppendEntity(new Ole2Frame { Location = point, WcsWidth = image.Width, WcsHeight = image.Height });
+            }
+        }
+
+        /// <summary>Opens the stand-in's sheet set file (see SheetSet.cs) and reports its name and sheets.</summary>
+        private static void OpenSheetSet(Document document, string fileName)
+        {
+            if (!File.Exists(fileName))
+            {
+                document.Editor.WriteMessage($"\nSheet set file not found: {fileName}");
+                return;
+            }
+
+            var sheetSet = (JObject)JObject.Parse(File.ReadAllText(fileName))["SheetSet"];
+            int sheets = sheetSet.Descendants().OfType<JObject>().Count(c => c["Number"] != null);
+            document.Editor.WriteMessage($"\nSheet set \"{sheetSet["Name"]}\" opened from {fileName}: {sheets} sheets.");
         }
     }
 }
