@@ -23,7 +23,7 @@ namespace LanvoRo.Tests
         [Fact]
         public void RasterChainErasesOnlyTheRasterThatAnOleFrameReplaced()
         {
-            var drawing = new AcadDrawing("Data/i7Drawing.json");
+            var drawing = new AcadDrawing("Data/RasterPrint.json");
             string logo = System.IO.Path.ChangeExtension(drawing.Path, ".png");
             using (var bitmap = new System.Drawing.Bitmap(8, 6)) bitmap.Save(logo);
             drawing.Edit(json => json["Objects"].Single(o => (string)o["Handle"] == "63")["SourceFileName"] = logo);
@@ -59,7 +59,7 @@ namespace LanvoRo.Tests
         [Fact]
         public void BatchPrintTakesTheResolvedModelSpaceInsertsOfThePickedBlock()
         {
-            Document doc = Open(new AcadDrawing("Data/i7Drawing.json"));
+            Document doc = Open(new AcadDrawing("Data/RasterPrint.json"));
             MethodInfo find = typeof(BatchPrint.BatchPrint).GetMethod("FindAllBlockInstances", Hidden);
 
             using (Transaction tr = doc.TransactionManager.StartTransaction())
@@ -77,7 +77,7 @@ namespace LanvoRo.Tests
         [Fact]
         public void SheetSetTakesThePaperLayoutsLastTabFirst()
         {
-            Document doc = Open(new AcadDrawing("Data/i7Drawing.json"));
+            Document doc = Open(new AcadDrawing("Data/RasterPrint.json"));
             // The constructor makes the whole set and names the WPF message box; the layouts are
             // read on their own.
             object manager = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Support.SheetSetManager));
