@@ -7,6 +7,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using LanvoRo.Lib;
 using LanvoRo.MultiLayout;
+using LanvoRo.OneLayout;
 using LanvoRo.Settings;
 using LanvoRo.SheetList;
 using LanvoRo.SheetList.SortSheetWd;
@@ -19,8 +20,9 @@ namespace LanvoRo.Tests
 {
     /// <summary>
     /// The Revit exports' rules that need no window: a sheet's export and what AutoCAD reads of it,
-    /// paper sizes, sort parameters and comparers, the hand-over files and the end of a posted
-    /// command. The sample project (stubs/RevitHost/Sample.json) is the active document.
+    /// the single layout, paper sizes, sort parameters and comparers, the hand-over files, the end
+    /// of a posted command and the color index list. The sample project
+    /// (stubs/RevitHost/Sample.json) is the active document.
     /// </summary>
     public class RevitExportTests : IDisposable
     {
@@ -62,6 +64,53 @@ namespace LanvoRo.Tests
 
             ViewSheet placeholder = vm.AllView.Single(s => !s.CanBePrinted);
             Assert.Throws<Autodesk.Revit.Exceptions.ArgumentException>(() => new ExportDWGoption(options, vm, placeholder.Id, _folder, "X001"));
+        }
+
+        [Fact]
+        public void SingleLayoutExportsTheChosenSheetsSideBySideInOneLayoutAndLeavesTheProjectAsItWas()
+        {
+            var vm = new PribenexSheetsTo1DwgVm(_uiApp);
+            int elements = new FilteredElementCollector(Doc).ToElements().Count;
+            using (var group = new TransactionGroup(Doc))
+            {
+                group.Start("Export DWG file");
+                SingleLayoutSheet layout;
+                using (var transaction = new Transaction(Doc))
+                {
+                    transaction.Start("Single layout");
+                    layout = new SingleLayoutSheet(Doc);
+                    layout.Add(vm.AllView.Single(s => s.SheetNumber == "A101"));
+                    layout.Add(vm.AllView.Single(s => s.SheetNumber == "A201"));
+                    transaction.Commit();
+                }
+                new ExportDWGoption(DWGExportOptions.GetPredefinedOptions(Doc, "Consultants"), vm, layout.Sheet.Id, _folder, "Tower_single");
+                group.RollBack();
+            }
+            Assert.Equal(elements, new FilteredElementCollector(Doc).ToElements().Count);
+
+            var db = new Acad.Database(false, true);
+            db.ReadDwgFile(Path.Combine(_folder, "Tower_single.dwg"), FileShare.Read, true, "");
+            using (Acad.Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                var layouts = new List<Acad.Layout>();
+                foreach (Acad.DBDictionaryEntry entry in (Acad.DBDictionary)tr.GetObject(db.LayoutDictionaryId, Acad.OpenMode.ForRead))
+                {
+                    var layout = (Acad.Layout)tr.GetObject(entry.Value, Acad.OpenMode.ForRead);
+                    if (!layout.ModelType) layouts.Add(layout);
+                }
+                // An A3 and an A2 sheet side by side; the sheet's own viewport and one for each view.
+                Assert.Single(layouts);
+                Assert.Equal((420 + 594, 420), (Math.Round(layouts[0].PlotPaperSize.X), Math.Round(layouts[0].PlotPaperSize.Y)));
+                Assert.Equal(1 + 3, layouts[0].GetViewports().Count);
+            }
+        }
+
+        [Fact]
+        public void TheColorIndexListShowsAutoCadsPalette()
+        {
+            int[] indexes = { 1, 5, 7, 8, 10, 11, 13, 30, 250, 255 };
+            Assert.Equal(new[] { "#FF0000", "#0000FF", "#FFFFFF", "#808080", "#FF0000", "#FF7F7F", "#CC6666", "#FF7F00", "#333333", "#FFFFFF" },
+                indexes.Select(i => new AciColor(i).Rgb));
         }
 
         [Fact]

@@ -71,6 +71,10 @@ namespace Autodesk.Revit.UI
 
         public void PostCommand(RevitCommandId commandId) => Posted.Add(commandId);
 
+        /// <summary>Opens another project file and makes it the active document.</summary>
+        public UIDocument OpenAndActivateDocument(string fileName) =>
+            ActiveUIDocument = new UIDocument(this, Application.OpenDocumentFile(fileName));
+
         /// <summary>Raised when Revit has nothing to do: after a command, and after each posted one, ends.</summary>
         public event EventHandler<Events.IdlingEventArgs> Idling;
 

@@ -77,9 +77,10 @@ namespace LanvoRo.ThisApp
         }
 
         /// <summary>
-        /// Stores the chosen path in ExportFileTxt, not in PathX; the suggested name is MLAstd.txt.
+        /// Stores the chosen path in ExportFileTxt, not in PathX; the suggested name is fileName
+        /// (MLAstd.txt when none is given).
         /// </summary>
-        public bool BrownSaveLayerFile()
+        public bool BrownSaveLayerFile(string fileName = "MLAstd")
         {
             SaveFileDialog dialog = new SaveFileDialog();
             string tempFolder = Path.GetTempPath() + "\\FQUL";
@@ -92,13 +93,42 @@ namespace LanvoRo.ThisApp
             dialog.Filter = "Text files (*.txt)|*.txt|All files (*.*)|*.*";
             dialog.FilterIndex = 1;
             dialog.RestoreDirectory = true;
-            dialog.FileName = "MLAstd";
+            dialog.FileName = fileName;
             if (dialog.ShowDialog() == true)
             {
                 ExportFileTxt = dialog.FileName;
                 return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// Picks an existing layer text file and stores its path in ExportFileTxt.
+        /// </summary>
+        public bool BrownOpenLayerFile()
+        {
+            var dialog = new OpenFileDialog { Title = "Import Layer File", Filter = "Text files (*.txt)|*.txt|All files (*.*)|*.*" };
+            if (!ShowOpenDialog(dialog)) return false;
+            ExportFileTxt = dialog.FileName;
+            return true;
+        }
+
+        /// <summary>
+        /// Picks a Revit project file and stores its path in PathX.
+        /// </summary>
+        public bool BrownOpenRevitFiles()
+        {
+            var dialog = new OpenFileDialog { Title = "Revit Project", Filter = "Revit files (*.rvt)|*.rvt" };
+            if (!ShowOpenDialog(dialog)) return false;
+            PathX = dialog.FileName;
+            return true;
+        }
+
+        private static bool ShowOpenDialog(OpenFileDialog dialog)
+        {
+            dialog.InitialDirectory = Path.GetFullPath(Path.GetTempPath() + "\\FQUL");
+            dialog.RestoreDirectory = true;
+            return dialog.ShowDialog() == true;
         }
 
         /// <summary>

@@ -12,12 +12,13 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.UI;
 using System.IO;
 using LanvoRo.Others;
 using LanvoRo.SheetList;
 using LanvoRo.Settings;
 using LanvoRo.ThisApp;
-using LanvoRo.WPF;
+using LanvoRo.Windows;
 
 
 namespace LanvoRo.Settings
@@ -51,7 +52,7 @@ namespace LanvoRo.Settings
         /// </summary>
         private void TransferDwgSettings(object sender, RoutedEventArgs e)
         {
-            var waitWd = new WaitingWindow();
+            var waitWd = new LoadingWpf();
             // Owned by this window so it stays above it while the source file opens.
             waitWd.Owner = this;
             try

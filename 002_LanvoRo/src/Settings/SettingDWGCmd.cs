@@ -1,8 +1,8 @@
 /*
  * Ribbon command that checks the license and login, then shows the DWG layers window modally over
  * Revit's main window, backed by a fresh view model for the active document, and records the use
- * afterwards. Any exception while building or showing the window is shown in an error dialog, and
- * the command reports Cancelled.
+ * afterwards under the command's own name. Any exception while building or showing the window is
+ * shown in an error dialog, and the command reports Cancelled.
  */
 using System;
 using Autodesk.Revit.ApplicationServices;
@@ -41,7 +41,7 @@ public class SettingDWGCmd : IExternalCommand
             };
             dialog.ShowDialog();
             // Reached only when the dialog closed without throwing.
-            new PluginActivityService("Multi-layout");
+            new PluginActivityService("Transfer-settings");
             return Result.Succeeded;
         }
         catch (Exception ex)

@@ -1,6 +1,7 @@
 // Stand-in for the Revit API (Autodesk.Revit.DB: DWG export setups, options and layer tables),
 // written for this project's build and tests; it is not Autodesk's library. The exported "DWG" is
 // the AutoCAD stand-in's JSON drawing file, not DWG. See stubs/README.md.
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -188,18 +189,21 @@ namespace Autodesk.Revit.DB
     /// <summary>
     /// Writes a view as a drawing of the AutoCAD stand-in (stubs/README.md): layer 0, the Standard
     /// text and dimension styles, an empty model space, and one paper layout named
-    /// "&lt;number&gt; - &lt;name&gt;" whose paper size (PlotPaperSize, mm) is the sheet's title block.
-    /// The layout holds the sheet's own viewport, then one viewport for each viewport on the sheet,
-    /// side by side across the paper, each showing its part at 1:1.
+    /// "&lt;number&gt; - &lt;name&gt;" whose paper size (PlotPaperSize, mm) is the box of the sheet's
+    /// title blocks (each at its position). The layout holds the sheet's own viewport, then one
+    /// viewport for each viewport on the sheet, side by side across the paper, each showing its
+    /// part at 1:1.
     /// </summary>
     internal static class DrawingFile
     {
         internal static void Write(string fileName, View view)
         {
             string layout = view is ViewSheet sheet ? $"{sheet.SheetNumber} - {sheet.Name}" : view.Name;
-            Element titleBlock = new FilteredElementCollector(view.Document, view.Id).OfCategory(BuiltInCategory.OST_TitleBlocks).FirstOrDefault();
-            double width = (titleBlock?.get_Parameter(BuiltInParameter.SHEET_WIDTH)?.AsDouble() ?? 0) * 304.8;
-            double height = (titleBlock?.get_Parameter(BuiltInParameter.SHEET_HEIGHT)?.AsDouble() ?? 0) * 304.8;
+            List<Element> titleBlocks = new FilteredElementCollector(view.Document, view.Id).OfCategory(BuiltInCategory.OST_TitleBlocks).ToList();
+            double Size(Func<Element, double> start, BuiltInParameter size) => titleBlocks.Count == 0 ? 0
+                : (titleBlocks.Max(t => start(t) + (t.get_Parameter(size)?.AsDouble() ?? 0)) - titleBlocks.Min(start)) * 304.8;
+            double width = Size(t => t.Position.X, BuiltInParameter.SHEET_WIDTH);
+            double height = Size(t => t.Position.Y, BuiltInParameter.SHEET_HEIGHT);
 
             var objects = new List<object>
             {

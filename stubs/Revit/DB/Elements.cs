@@ -32,6 +32,11 @@ namespace Autodesk.Revit.DB
         DrawingSheet
     }
 
+    public enum ViewDuplicateOption
+    {
+        WithDetailing
+    }
+
     /// <summary>Names an element by its number; two ids with the same number are equal.</summary>
     public class ElementId : IEquatable<ElementId>
     {
@@ -53,6 +58,8 @@ namespace Autodesk.Revit.DB
         public static bool operator !=(ElementId a, ElementId b) => !Equals(a, b);
 
         public override string ToString() => Value.ToString(CultureInfo.InvariantCulture);
+
+        public static ElementId InvalidElementId => new ElementId(-1);
     }
 
     [JsonObject(MemberSerialization.OptIn)]
@@ -73,6 +80,10 @@ namespace Autodesk.Revit.DB
         [JsonProperty("Parameters")]
         internal List<Parameter> OwnParameters = new List<Parameter>();
 
+        /// <summary>Where the element sits on its sheet (feet): a title block's origin, a viewport's centre.</summary>
+        [JsonProperty]
+        internal XYZ Position = new XYZ(0, 0, 0);
+
         public ElementId Id => new ElementId(IdValue);
 
         [JsonProperty]
@@ -86,6 +97,19 @@ namespace Autodesk.Revit.DB
         public Parameter LookupParameter(string name) => AllParameters().FirstOrDefault(p => p.Name == name);
 
         internal virtual IEnumerable<Parameter> AllParameters() => OwnParameters;
+
+        /// <summary>A copy of the element as the project file holds it, not yet in a document.</summary>
+        internal Element Copy()
+        {
+            var copy = (Element)JObject.FromObject(this, Document.Serializer).ToObject(GetType(), Document.Serializer);
+            for (int i = 0; i < OwnParameters.Count; i++)
+            {
+                copy.OwnParameters[i].Owner = copy;
+                copy.OwnParameters[i].IdValue = OwnParameters[i].IdValue;
+            }
+
+            return copy;
+        }
     }
 
     public class View : Element
@@ -98,6 +122,24 @@ namespace Autodesk.Revit.DB
 
         [JsonProperty]
         public bool CanBePrinted { get; internal set; } = true;
+
+        /// <summary>A new view like this one, named "&lt;name&gt; Copy &lt;n&gt;", with copies of the elements it owns.</summary>
+        public ElementId Duplicate(ViewDuplicateOption duplicateOption)
+        {
+            var copy = (View)Copy();
+            int n = 1;
+            while (Document.Elements.Any(e => e is View && e.Name == $"{Name} Copy {n}")) n++;
+            copy.Name = $"{Name} Copy {n}";
+            Document.Add(copy);
+            foreach (Element owned in new FilteredElementCollector(Document, Id).ToElements())
+            {
+                Element ownedCopy = owned.Copy();
+                ownedCopy.OwnerViewIdValue = copy.IdValue;
+                Document.Add(ownedCopy);
+            }
+
+            return copy.Id;
+        }
     }
 
     public class ViewSheet : View
@@ -112,6 +154,52 @@ namespace Autodesk.Revit.DB
                 new Parameter(this, "Sheet Number", BuiltInParameter.SHEET_NUMBER, SheetNumber),
                 new Parameter(this, "Sheet Name", BuiltInParameter.SHEET_NAME, Name)
             }.Concat(OwnParameters);
+
+        /// <summary>
+        /// A new sheet, "Unnamed", numbered by its id. The project file holds no title block types,
+        /// so only a sheet without a title block (InvalidElementId) can be made.
+        /// </summary>
+        public static ViewSheet Create(Document document, ElementId titleBlockTypeId)
+        {
+            if (titleBlockTypeId != ElementId.InvalidElementId)
+            {
+                throw new Exceptions.ArgumentException($"No title block type {titleBlockTypeId} in this project.");
+            }
+
+            var sheet = new ViewSheet { Name = "Unnamed", ViewType = ViewType.DrawingSheet };
+            document.Add(sheet);
+            sheet.SheetNumber = sheet.IdValue.ToString(CultureInfo.InvariantCulture);
+            return sheet;
+        }
+    }
+
+    /// <summary>A view placed on a sheet (its owner); a view is placed on one sheet at most.</summary>
+    public class Viewport : Element
+    {
+        [JsonProperty("ViewId")]
+        internal long ViewIdValue;
+
+        internal Viewport()
+        {
+            Category = BuiltInCategory.OST_Viewports;
+        }
+
+        public ElementId ViewId => new ElementId(ViewIdValue);
+
+        public XYZ GetBoxCenter() => Position;
+
+        public static Viewport Create(Document document, ElementId viewSheetId, ElementId viewId, XYZ point)
+        {
+            if (!(document.GetElement(viewSheetId) is ViewSheet) || !(document.GetElement(viewId) is View) ||
+                document.Elements.OfType<Viewport>().Any(v => v.ViewIdValue == viewId.Value))
+            {
+                throw new Exceptions.ArgumentException($"View {viewId} cannot be placed on sheet {viewSheetId}.");
+            }
+
+            var viewport = new Viewport { ViewIdValue = viewId.Value, OwnerViewIdValue = viewSheetId.Value, Position = point };
+            document.Add(viewport);
+            return viewport;
+        }
     }
 
     /// <summary>A named set of views; the project file lists their ids.</summary>
