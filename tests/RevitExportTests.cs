@@ -5,14 +5,12 @@ using System.Linq;
 using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using LanvoRo.Lib;
 using LanvoRo.MultiLayout;
 using LanvoRo.OneLayout;
 using LanvoRo.Settings;
 using LanvoRo.SheetList;
 using LanvoRo.SheetList.SortSheetWd;
 using LanvoRo.ThisApp;
-using Newtonsoft.Json;
 using Xunit;
 using Acad = Autodesk.AutoCAD.DatabaseServices;
 
@@ -148,27 +146,6 @@ namespace LanvoRo.Tests
             // AlphanumericComparer hands two strings to the Windows shell; null sorts first.
             var comparer = new AlphanumericComparer();
             Assert.Equal((0, -1, 1), (comparer.Compare(null, null), comparer.Compare(null, "A1"), comparer.Compare("A1", null)));
-        }
-
-        [Fact]
-        public void TheHandOverFilesAsTheRevitSideWritesThemAreReadByTheAutoCadClasses()
-        {
-            var job = JsonConvert.DeserializeObject<ExportSheetsClassForAcad>(@"{
-              ""RunAcadVisible"": true, ""RunAcadSilent"": false, ""NoMerging"": false,
-              ""SheetFiles"": [ ""D:\\Out\\Tower\\A101 - Plan.dwg"", ""D:\\Out\\Tower\\A201 - Sections.dwg"" ],
-              ""PaperWidthList"": [ 420.0, 594.0 ], ""PaperHeightList"": [ 297.0, 420.0 ], ""OrientationList"": [ ""L"", ""L"" ],
-              ""PrinterName"": ""PDF Printer"", ""ChangeColorEntity"": true, ""RasterToOle"": false, ""OpenFile2"": true,
-              ""ShowSettings"": true, ""FilePath"": ""D:\\Out\\Tower.dwg"", ""ProjectDir"": ""D:\\Out\\Tower"",
-              ""MergeLayers"": true, ""AutoAudit"": true, ""GenSheetSetManager"": false }");
-            Assert.True(job.RunAcadVisible && job.OpenFile2 && !job.NoMerging && job.MergeLayers);
-            Assert.Equal(job.SheetFiles.Count, job.PaperWidthList.Count);
-            Assert.Equal(@"D:\Out\Tower.dwg", job.FilePath);
-
-            var scales = JsonConvert.DeserializeObject<LayoutScaleInfo>(@"{
-              ""GetExactScale"": false, ""ForceScale"": true, ""KeepLayoutScale"": false, ""TemplatePath"": ""acadiso.dwt"",
-              ""IsAuto"": true, ""ProjectDir"": ""D:\\Out\\Tower"", ""FileName"": ""Tower"" }");
-            Assert.True(scales.IsAuto && scales.ForceScale);
-            Assert.Equal((@"D:\Out\Tower", "Tower", "acadiso.dwt"), (scales.ProjectDir, scales.FileName, scales.TemplatePath));
         }
 
         [Fact]

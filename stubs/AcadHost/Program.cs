@@ -160,7 +160,7 @@ namespace AcadHost
             {
                 System.Exception cause = e is TargetInvocationException { InnerException: not null } ? e.InnerException : e;
                 Console.WriteLine($"{name} failed: {cause.Message}");
-                Application.DocumentManager.MdiActiveDocument?.OnCommandEnded(name, cause is OperationCanceledException);
+                Application.DocumentManager.MdiActiveDocument?.OnCommandEnded(cause is OperationCanceledException);
                 return false;
             }
         }

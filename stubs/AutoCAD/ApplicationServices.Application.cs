@@ -57,11 +57,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public class CommandEventArgs : EventArgs
     {
-        internal CommandEventArgs(string globalCommandName)
+        internal CommandEventArgs()
         {
-            GlobalCommandName = globalCommandName;
         }
-
-        public string GlobalCommandName { get; }
     }
 }

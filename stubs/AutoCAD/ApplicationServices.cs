@@ -46,8 +46,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
             Queued.Enqueue(command);
 
         /// <summary>The host tells that a command ended by cancel or by failure.</summary>
-        internal void OnCommandEnded(string globalCommandName, bool cancelled) =>
-            (cancelled ? CommandCancelled : CommandFailed)?.Invoke(this, new CommandEventArgs(globalCommandName));
+        internal void OnCommandEnded(bool cancelled) =>
+            (cancelled ? CommandCancelled : CommandFailed)?.Invoke(this, new CommandEventArgs());
     }
 
     /// <summary>Nothing else edits the drawing here, so the lock only has to be disposable (and nestable).</summary>

@@ -2,13 +2,6 @@
 // tests; it is not Autodesk's library. See stubs/README.md.
 namespace Autodesk.AutoCAD.Colors
 {
-    public enum ColorMethod
-    {
-        ByLayer,
-        ByBlock,
-        ByAci
-    }
-
     /// <summary>An AutoCAD color index: 1-255, 256 = by layer, 0 = by block.</summary>
     public sealed class Color
     {
@@ -18,9 +11,6 @@ namespace Autodesk.AutoCAD.Colors
         }
 
         public short ColorIndex { get; }
-
-        public static Color FromColorIndex(ColorMethod colorMethod, short colorIndex) =>
-            new Color(colorMethod == ColorMethod.ByLayer ? (short)256 : colorMethod == ColorMethod.ByBlock ? (short)0 : colorIndex);
 
         internal static Color FromIndex(short colorIndex) => new Color(colorIndex);
 

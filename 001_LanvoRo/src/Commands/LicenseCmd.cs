@@ -14,6 +14,8 @@ namespace LanvoRo.Commands
         [CommandMethod("MsAboutMeMla")]
         public override void  Execute()
         {
+            // Reads the host's account into AuthServiceLs, whose user the window shows and saves.
+            new AuthServiceLs();
             Application.ShowModelessWindow(Application.MainWindow.Handle, new LicenseManagerLs());
         }
     }

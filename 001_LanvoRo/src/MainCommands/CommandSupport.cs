@@ -615,14 +615,12 @@ namespace LanvoRo.MainCommands
 
                         int total = layoutIds.Count;
                         int processed = 0;
-                        int validLayoutIndex = 0;
 
                         foreach (var layoutId in layoutIds)
                         {
                             try
                             {
-                                // Pass the current tracking index (incrementing only for valid layouts)
-                                bool wasProcessed = ProcessSingleLayout(tr, layoutId, ref validLayoutIndex);
+                                bool wasProcessed = ProcessSingleLayout(tr, layoutId);
 
                                 if (wasProcessed)
                                     processed++;
@@ -652,7 +650,7 @@ namespace LanvoRo.MainCommands
             }
         }
 
-        private bool ProcessSingleLayout(Transaction tr, ObjectId layoutId, ref int validLayoutIndex)
+        private bool ProcessSingleLayout(Transaction tr, ObjectId layoutId)
         {
             using var layout = tr.GetObject(layoutId, OpenMode.ForWrite) as Layout;
             if (layout == null) return false;
@@ -677,12 +675,7 @@ namespace LanvoRo.MainCommands
             }
 
             // 4. Configure the Layout
-            // Pass 'validLayoutIndex' to ensure we get the correct width from the list,
-            // even if we skipped Model Space or filtered layouts.
-            ApplyLayoutConfiguration(layout, validLayoutIndex);
-
-            // Increment the counter only after successfully processing a valid layout
-            validLayoutIndex++;
+            ApplyLayoutConfiguration(layout);
 
             return true;
         }
@@ -699,7 +692,7 @@ namespace LanvoRo.MainCommands
             return int.TryParse(sNums, out int num) && num > 0 && num <= 2;
         }
 
-        private void ApplyLayoutConfiguration(Layout layout, int index)
+        private void ApplyLayoutConfiguration(Layout layout)
         {
             if (LayoutManager.Current.CurrentLayout != layout.LayoutName)
             {
@@ -711,18 +704,18 @@ namespace LanvoRo.MainCommands
             // file take effect between layouts.
             ReadPrinterSettings();
 
-            // Paper sizes are applied only in auto mode, and only while the index is inside the
-            // width list. Layouts beyond the list keep their current settings. The height list is
-            // assumed to be at least as long.
-            if (AutoRunCmd() && index < _paperWidthList.Count)
+            // Paper sizes are applied only in auto mode. The layout is named after its sheet file,
+            // so it takes the paper listed at that file's place in the export; a layout of no
+            // listed file keeps its current settings. The height list is as long as the width list.
+            if (AutoRunCmd())
             {
-                ConfigurePaperSize(psv, layout, index);
+                int index = _sheetFiles.FindIndex(f => Path.GetFileNameWithoutExtension(f) == layout.LayoutName);
+                if (index >= 0 && index < _paperWidthList.Count) ConfigurePaperSize(psv, layout, index);
             }
         }
 
         private void ConfigurePaperSize(PlotSettingsValidator psv, Layout layout, int index)
         {
-            // Safe access using the counter index
             double width = _paperWidthList[index];
             double height = _paperHeightList[index];
 
@@ -878,7 +871,8 @@ namespace LanvoRo.MainCommands
             try
             {
                 // Without a settings file the printer fields keep their previous values.
-                // _printerList stays empty at first, which turns off the custom printer path.
+                // _printerList stays empty at first, and a file without a printer list leaves it
+                // empty, which turns off the custom printer path.
                 if (!File.Exists(AcadAppFolder.PrinterSettings))
                 {
                     return;
@@ -887,7 +881,7 @@ namespace LanvoRo.MainCommands
                 var jsonString = File.ReadAllText(AcadAppFolder.PrinterSettings);
                 AcadPrinters aPrinter = new();
                 aPrinter = JsonConvert.DeserializeObject<AcadPrinters>(jsonString);
-                _printerList = aPrinter.Printers;
+                _printerList = aPrinter.Printers ?? new List<string>();
                 _sePrinter = aPrinter.SePrinter;
                 _seSize = aPrinter.SeSize;
                 _seMedia = aPrinter.SeMedia;

@@ -71,9 +71,9 @@ namespace LanvoRo.Support
 
 		private void RemoveLoopVp(int layoutCount)
 		{
-			// Only viewports with scale exactly 1, or a long scale string in which no single
-			// character repeats 15 times or more, are grouped by center.
-			var listGrVps = (from vp in this._loopVps.Where(vp => vp.CustomScale.ToString().Length > 15 && CountMostChar(vp.CustomScale) < 15 || vp.CustomScale == 1)
+			// Only viewports that the first pass kept, with scale exactly 1 or a long scale string
+			// in which no single character repeats 15 times or more, are grouped by center.
+			var listGrVps = (from vp in this._loopVps.Where(vp => !vp.IsErased).Where(vp => vp.CustomScale.ToString().Length > 15 && CountMostChar(vp.CustomScale) < 15 || vp.CustomScale == 1)
 							 group vp by vp.CenterPoint
 				into gr
 							 select gr.ToList()

@@ -19,19 +19,6 @@ namespace LanvoRo.ThisApp
 
         public static void ShowAutoCAD() => ShowMainWindow(SW_SHOW);
 
-        /// <summary>
-        /// Without user32 (a host that is not on Windows) there is no window to hide, and the merge
-        /// runs on with the window as it is.
-        /// </summary>
-        private static void ShowMainWindow(int command)
-        {
-            try
-            {
-                ShowWindow(Application.MainWindow.Handle, command);
-            }
-            catch (Exception ex) when (ex is DllNotFoundException or EntryPointNotFoundException)
-            {
-            }
-        }
+        private static void ShowMainWindow(int command) => ShowWindow(Application.MainWindow.Handle, command);
     }
 }

@@ -78,6 +78,8 @@ namespace LanvoRo.SheetList
                 new ExportDWGoption(DWGExportOptions.GetPredefinedOptions(_viewModel.Doc, _viewModel.SelectedSL), _viewModel,
                     layout.Sheet.Id, Path.GetDirectoryName(_viewModel.Pathx), Path.GetFileNameWithoutExtension(_viewModel.Pathx));
                 ShowProgress(100, "Done");
+                // ReadJson recreates this folder and restores the options saved after it.
+                _viewModel.DirPath = Path.GetDirectoryName(_viewModel.Pathx);
                 _viewModel.EvvaliaVuiVe();
                 if (_viewModel.OpenFile) Process.Start(new ProcessStartInfo(_viewModel.Pathx) { UseShellExecute = true });
                 DialogResult = true;

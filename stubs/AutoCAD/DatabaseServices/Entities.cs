@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Windows.Data;
 using Newtonsoft.Json;
@@ -70,12 +69,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             get => NameOf(LayerId);
             set => LayerId = (Db ?? HostApplicationServices.WorkingDatabase).Table<LayerTable>()[value];
-        }
-
-        public Color Color
-        {
-            get => Color.FromIndex(ColorIndex);
-            set => ColorIndex = value.ColorIndex;
         }
 
         public Extents3d GeometricExtents => Extents ?? throw new Runtime.Exception("eNullExtents");

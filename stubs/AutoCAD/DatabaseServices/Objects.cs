@@ -282,11 +282,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         [JsonProperty("ColorIndex")]
         internal short ColorIndex = 7;
 
-        public Color Color
-        {
-            get => Color.FromIndex(ColorIndex);
-            set => ColorIndex = value.ColorIndex;
-        }
+        public Color Color => Color.FromIndex(ColorIndex);
     }
 
     public class BlockTable : SymbolTable
