@@ -109,7 +109,8 @@ namespace AcadHost
         /// <summary>
         /// Runs a command line as the host reads typed input and scripts: words are separated by
         /// spaces and line ends ("..." keeps its spaces), and each command takes the words up to the
-        /// next command as its answers.
+        /// next command; a command of the host's own reads them as its answers, an add-in command
+        /// drops them.
         /// </summary>
         private static bool Run(string commandLine, Dictionary<string, MethodInfo> commands)
         {

@@ -1,7 +1,7 @@
 /*
- * Sends one usage record, a row of the vendor's usage sheet, as JSON to the vendor site. The send is
- * synchronous and throws when the site cannot be reached or refuses the row, so that the caller
- * skips what follows it.
+ * Sends one usage record, a row of the vendor's usage sheet, as JSON to the vendor site (the
+ * address under it is a placeholder: the code names none). The send is synchronous and throws
+ * when the site cannot be reached or refuses the row, so that the caller skips what follows it.
  */
 using System;
 using System.Net.Http;

@@ -1,7 +1,8 @@
 /*
- * Client of the vendor's licence server (a WordPress licence-manager REST API under
- * wp-json/lmfwc/v2 on AppConfig.LanvoroWeb). Replies are JSON: {"success": true, "data": {...licence}}
- * on success, {"code", "message", "data": {"status"}} or {"data": {"errors": {...}}} on a refusal.
+ * Client of the vendor's licence server on AppConfig.LanvoroWeb. The code names no routes beyond
+ * that base: wp-json/lmfwc/v2 and the routes below it are placeholders. Replies are JSON:
+ * {"success": true, "data": {...licence}} on success, {"code", "message", "data": {"status"}} or
+ * {"data": {"errors": {...}}} on a refusal.
  * The server decides every licence: a refusal or no connection gives no licence.
  */
 using System;
