@@ -167,6 +167,17 @@ namespace LanvoRo.Tests
         }
 
         [Fact]
+        public void AMergedSheetNamedLikeATemplateTabIsKeptWhenItMovesToTheFirstTabs()
+        {
+            // After the template's Layout1 and Layout2 go, the sheet is the first tab, and its name
+            // ends in 1 as theirs do.
+            LayoutManager.Current.CreateLayout("Roof Level 1");
+
+            Assert.True(OverrideLayouts(new QuickMerge("Roof Level 1"))["Roof Level 1"]);
+            Assert.NotEqual(ObjectId.Null, LayoutManager.Current.GetLayoutId("Roof Level 1"));
+        }
+
+        [Fact]
         public void ImportedLayersMapOntoTheLayerOfTheirPlainName()
         {
             string[] names = { "$0$A-WALL", "$1$A-WALL", "A-WALL", "Walls$Old", "$0$Area$Net" };

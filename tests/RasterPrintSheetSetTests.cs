@@ -53,7 +53,8 @@ namespace LanvoRo.Tests
             Assert.Null(drawing.Object("62"));
             JToken ole = drawing.Json["Objects"].Single(o => (string)o["Type"] == "Ole2Frame");
             Assert.Equal("21", (string)ole["Owner"]);
-            Assert.Equal(new[] { -60.0, -40.0, 80, 60 }, new[] { (double)ole["Location"]["X"], (double)ole["Location"]["Y"], (double)ole["WcsWidth"], (double)ole["WcsHeight"] });
+            // Over the raster (20,20 to 100,80): the OLE's location is its upper-left corner.
+            Assert.Equal(new[] { 20.0, 80.0, 80, 60 }, new[] { (double)ole["Location"]["X"], (double)ole["Location"]["Y"], (double)ole["WcsWidth"], (double)ole["WcsHeight"] });
         }
 
         [Fact]

@@ -93,7 +93,7 @@ namespace Autodesk.AutoCAD.EditorInput
         }
 
         /// <summary>
-        /// Pastes the clipboard's image as an OLE object whose lower-left corner is the point given
+        /// Pastes the clipboard's image as an OLE object whose upper-left corner is the point given
         /// ("x,y", else asked for), one drawing unit a pixel, in the current space. The clipboard is
         /// the Windows one (it needs a display); with no image on it nothing is pasted.
         /// </summary>

@@ -192,7 +192,10 @@ namespace LanvoRo.ConvertEntity
         {
 
             // Each target is preset from the first entity of the matching kind in selection order.
-            var entList = EntityExtensions.Select(ext => ext.EntityObj).ToList();
+            // The transaction that read the selection has ended, so the entities are opened again
+            // by id for as long as this method reads them.
+            using var tr = Application.DocumentManager.MdiActiveDocument.Database.TransactionManager.StartTransaction();
+            var entList = EntityExtensions.Select(ext => (Entity)tr.GetObject(ext.EntityId, OpenMode.ForRead)).ToList();
 
             // Resolve Layer Index
 
@@ -205,8 +208,10 @@ namespace LanvoRo.ConvertEntity
             var dmRc = entList.FirstOrDefault(ent => ent is Dimension) as Dimension;
             if (dmRc == null)
             {
-                // With no dimension selected, TargetDimIndex keeps its static value and
-                // ConvertDimCmd still indexes _dimStyles with it.
+                // With no dimension selected, the first style is taken, since TargetDimIndex is
+                // static and may hold an index of a drawing with more styles; ConvertDimCmd still
+                // indexes _dimStyles with it.
+                TargetDimIndex = 0;
                 DimListCtrl.IsEnabled = false;
             }
             else

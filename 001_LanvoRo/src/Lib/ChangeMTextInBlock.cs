@@ -127,14 +127,15 @@ namespace LanvoRo.Lib
                 BlockTableRecord btr = (BlockTableRecord)transaction.GetObject(blockId, OpenMode.ForRead);
                 foreach (var id in btr)
                 {
-                    // Erased entities are not opened, but entities on locked layers are.
+                    // Erased entities are not opened, but entities on locked layers are, for read
+                    // and for write.
                     Entity entity = (Entity)id.GetObject(OpenMode.ForRead, false, true);
                     // This is an exact type match, so classes derived from MText are left
                     // unchanged.
                     if (entity.GetType() == typeof(MText))
                     {
                         // Mở ForWrite để có thể sửa đổi, Autodesk bắt buộc cấp Write hoặc Upgrade
-                        MText mtext = (MText)transaction.GetObject(id, OpenMode.ForWrite);
+                        MText mtext = (MText)transaction.GetObject(id, OpenMode.ForWrite, false, true);
                         mtext.BackgroundFill = false;
                     }
                 }

@@ -38,7 +38,9 @@ namespace LanvoRo.Lib
                         ? int.TryParse(splitY[i], out int valY) ? valX != valY ? valX - valY : splitX[i].Length - splitY[i].Length : 1
                         : string.Compare(splitX[i], splitY[i], stringComparison)
                     : 1;
-            return result;
+            // Equal as far as x goes: the one with more segments, such as a trailing number, is
+            // the greater.
+            return result != 0 ? result : splitX.Length - splitY.Length;
         }
     }
 }

@@ -42,14 +42,14 @@ namespace LanvoRo.Lib
             if (result.Status != Autodesk.AutoCAD.EditorInput.PromptStatus.OK)
                 return;
 
-            double pageWidth = result.Value;
+            double pageHeight = result.Value;
 
             // Ask for Width (mm).
             var opts2 = new PromptDoubleOptions("\nEnter Media Width(mm): ");
             var resultY = editor.GetDouble(opts2);
             if (resultY.Status != Autodesk.AutoCAD.EditorInput.PromptStatus.OK)
                 return;
-            double pageHeight = resultY.Value;
+            double pageWidth = resultY.Value;
 
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
@@ -118,10 +118,17 @@ namespace LanvoRo.Lib
                 }
             }
 
+            var eEd = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
+            // No media of the device holds the page, either way round.
+            if (bestMatch == string.Empty)
+            {
+                eEd.WriteMessage("\n - No media of " + device + " fits the page.");
+                return;
+            }
+
             psv.SetCanonicalMediaName(layout, bestMatch);
             psv.SetPlotRotation(layout, bestRotation);
             string localName = psv.GetLocaleMediaName(layout, bestMatch);
-            var eEd = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             eEd.WriteMessage("\n - Closest Media: " + localName);
             eEd.WriteMessage("\n - Offset: " + bestOffset.ToString());
             eEd.WriteMessage("\n - Rotation: " + bestRotation.ToString());

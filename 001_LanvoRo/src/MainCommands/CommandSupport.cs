@@ -553,6 +553,18 @@ namespace LanvoRo.MainCommands
                             ent.UpgradeOpen();
                             ent.LayerId = layerMapping[ent.LayerId];
                         }
+
+                        // A block reference's attributes are owned by it, not by the block.
+                        if (ent is BlockReference br)
+                        {
+                            foreach (ObjectId attId in br.AttributeCollection)
+                            {
+                                var att = (Entity)tr.GetObject(attId, OpenMode.ForRead);
+                                if (!layerMapping.ContainsKey(att.LayerId)) continue;
+                                att.UpgradeOpen();
+                                att.LayerId = layerMapping[att.LayerId];
+                            }
+                        }
                     }
                 }
             }
@@ -685,8 +697,8 @@ namespace LanvoRo.MainCommands
             // Only delete automatically if in Auto Mode
             if (!AutoRunCmd()) return false;
 
-            // Only the first two tabs ending in 1 or 2 are removed
-            if (layout.TabOrder > 2) return false;
+            // Only the first two tabs ending in 1 or 2 are removed; a merged sheet is never one
+            if (layout.TabOrder > 2 || _layoutNames.Contains(layout.LayoutName)) return false;
 
             var sNums = ExtractLastNumbers(layout.LayoutName);
             return int.TryParse(sNums, out int num) && num > 0 && num <= 2;

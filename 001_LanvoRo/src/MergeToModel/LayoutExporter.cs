@@ -68,9 +68,16 @@ namespace LanvoRo.MergeToModel
             // Determine export directory 
             string dwgFilePath = db.Filename;
             // An unsaved drawing has an empty file name, so the project directory from the
-            // settings file is used instead.
+            // settings file is used instead; without one there is no folder to export to.
             if (string.IsNullOrEmpty(dwgFilePath))
             {
+                if (string.IsNullOrEmpty(_projectDir))
+                {
+                    MyMsgBox.Show("Save the drawing first: it has no folder to export the layouts to.",
+                        "LanvoRo Notification!", MessageBoxButton.OK, MessageBoxImage.None);
+                    return;
+                }
+
                 // Use the project directory from JSON
                 _exportedDirectory = Path.Combine(_projectDir, "LayoutToModel");
             }

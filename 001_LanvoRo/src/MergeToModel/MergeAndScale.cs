@@ -5,6 +5,7 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.GraphicsInterface;
 using Autodesk.AutoCAD.Runtime;
 using LanvoRo.Lib;
+using LanvoRo.LanvoRoMessageBox;
 using LanvoRo.Localization;
 using LanvoRo.Windows;
 using Newtonsoft.Json;
@@ -120,6 +121,7 @@ namespace LanvoRo.MergeToModel
                 catch (System.Exception ex)
                 {
                     Debug.WriteLine(ex);
+                    MyMsgBox.Show(ex.Message, "LanvoRo Notification!", MessageBoxButton.OK, MessageBoxImage.None);
                 }
                 finally
                 {
@@ -134,6 +136,7 @@ namespace LanvoRo.MergeToModel
             catch (System.Exception ex)
             {
                 Debug.WriteLine("\nLỗi: " + ex.Message);
+                MyMsgBox.Show(ex.Message, "LanvoRo Notification!", MessageBoxButton.OK, MessageBoxImage.None);
             }
         }
 
@@ -346,6 +349,18 @@ namespace LanvoRo.MergeToModel
                     {
                         ent.UpgradeOpen();
                         ent.LayerId = layerMapping[ent.LayerId];
+                    }
+
+                    // A block reference's attributes are owned by it, not by the block.
+                    if (ent is BlockReference br)
+                    {
+                        foreach (ObjectId attId in br.AttributeCollection)
+                        {
+                            var att = (Entity)tr.GetObject(attId, OpenMode.ForRead);
+                            if (!layerMapping.ContainsKey(att.LayerId)) continue;
+                            att.UpgradeOpen();
+                            att.LayerId = layerMapping[att.LayerId];
+                        }
                     }
                 }
             }

@@ -81,6 +81,22 @@ namespace LanvoRo.RasterToOLE
                             if (!layout.ModelType && !ConvertInLayout) continue;
                             var btr = trans.GetObject(layout.BlockTableRecordId, OpenMode.ForRead) as BlockTableRecord;
 
+                            // With Explode, each block reference on a sheet (its title block) that
+                            // holds an image is exploded first, so that the image lies on the sheet.
+                            if (Explode && !layout.ModelType)
+                            {
+                                foreach (ObjectId objId in btr.Cast<ObjectId>().ToList())
+                                {
+                                    if (objId.ObjectClass.Name != "AcDbBlockReference") continue;
+                                    var br = (BlockReference)trans.GetObject(objId, OpenMode.ForRead);
+                                    var def = (BlockTableRecord)trans.GetObject(br.BlockTableRecord, OpenMode.ForRead);
+                                    if (!def.Cast<ObjectId>().Any(id => id.ObjectClass.Name == "AcDbRasterImage")) continue;
+                                    br.UpgradeOpen();
+                                    br.ExplodeToOwnerSpace();
+                                    br.Erase();
+                                }
+                            }
+
                             foreach (ObjectId objId in btr)
                             {
                                 // The class name test picks out plain raster images before the
@@ -157,10 +173,11 @@ namespace LanvoRo.RasterToOLE
                         }
                     }
 
-                    // Tính toán tọa độ gốc dán
+                    // Tính toán tọa độ gốc dán: the OLE's upper-left corner goes on the image's
+                    // upper-left corner, the image's position being its lower-left one.
                     Point3d pasteOrigin = new Point3d(
-                        _currentImage.Position.X - _currentImage.Width,
-                        _currentImage.Position.Y - _currentImage.Height,
+                        _currentImage.Position.X,
+                        _currentImage.Position.Y + _currentImage.Height,
                         0);
 
                     // Invariant culture keeps the decimal point a period, so a comma decimal
@@ -222,8 +239,8 @@ namespace LanvoRo.RasterToOLE
                     if (obj is Ole2Frame ole)
                     {
                         Point3d targetPos = new Point3d(
-                            _currentImage.Position.X - _currentImage.Width,
-                            _currentImage.Position.Y - _currentImage.Height,
+                            _currentImage.Position.X,
+                            _currentImage.Position.Y + _currentImage.Height,
                             0);
 
                         // ============================================================

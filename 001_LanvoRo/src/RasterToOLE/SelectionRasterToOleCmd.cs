@@ -66,11 +66,11 @@ namespace LanvoRo.RasterToOLE
                     _oleWidth = _rasterImage.Width;
                     _oleHeight = _rasterImage.Height;
 
-                    // Same origin as the batch converter: the insertion point minus one width and
-                    // one height.
+                    // Same origin as the batch converter: the OLE's upper-left corner on the
+                    // image's, one height above its insertion point.
                     _olePosition = new Point3d(
-                        _rasterImage.Position.X - _oleWidth,
-                        _rasterImage.Position.Y - _oleHeight, 0);
+                        _rasterImage.Position.X,
+                        _rasterImage.Position.Y + _oleHeight, 0);
 
                     PasteImage(acDoc, _rasterImage);
 

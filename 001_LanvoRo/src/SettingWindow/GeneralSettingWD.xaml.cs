@@ -11,6 +11,8 @@ namespace LanvoRo.SettingWindow
         public bool MergeLayers { get; set; }
         public bool AutoAudit { get; set; }
         public bool GenSheetSetManager { get; set; }
+        /// <summary>The shared settings file as last read, so that writing keeps its other fields.</summary>
+        private ExportSheetsClassForAcad _settings = new ExportSheetsClassForAcad();
         public GeneralSettingWd()
         {
             InitializeComponent();
@@ -44,12 +46,13 @@ namespace LanvoRo.SettingWindow
             try
             {
                 // Shares the same JSON file used for export settings; only these three flags are
-                // read and written, so writing replaces any other fields in it.
+                // read and changed, and the other fields are written back as they were read.
                 var jsonString = File.ReadAllText(AcadAppFolder.AcadCmd);
                 var myStatus = JsonConvert.DeserializeObject<ExportSheetsClassForAcad>(jsonString);
                 MergeLayers = myStatus.MergeLayers;
                 AutoAudit = myStatus.AutoAudit;
                 GenSheetSetManager = myStatus.GenSheetSetManager;
+                _settings = myStatus;
             }
             catch (Exception)
             {
@@ -58,12 +61,12 @@ namespace LanvoRo.SettingWindow
 
         public void WriteJSon()
         {
-            var myStatus = new ExportSheetsClassForAcad
-            {
-                MergeLayers = MergeLayers,
-                AutoAudit = AutoAudit,
-                GenSheetSetManager = GenSheetSetManager
-            };
+            var myStatus = _settings;
+            myStatus.MergeLayers = MergeLayers;
+            myStatus.AutoAudit = AutoAudit;
+            myStatus.GenSheetSetManager = GenSheetSetManager;
+            // The unattended-run flag is written off, as it always was here.
+            myStatus.RunAcadVisible = false;
             string json = JsonConvert.SerializeObject(myStatus, Formatting.Indented);
             File.WriteAllText(AcadAppFolder.AcadCmd, json);
         }

@@ -86,9 +86,9 @@ namespace LanvoRo.SettingWindow
                 PrinterSize.ItemsSource = PaperSizeList;
             }
 
-            // SeSize is non-empty after ListPlotDevices sets it to "-Default-", so this branch
-            // runs only once ReadPrinterSettings has cleared it to null or empty.
-            if (string.IsNullOrEmpty(SeSize))
+            // A size that the chosen printer does not offer, such as "-Default-" from
+            // ListPlotDevices, gives way to the printer's first paper.
+            if (!PaperSizeList.Contains(SeSize))
             {
                 PrinterSize.SelectedItem = SeSize = PaperSizeList.FirstOrDefault();
             }
@@ -114,8 +114,8 @@ namespace LanvoRo.SettingWindow
             };
             if (SePrinter != _default)
             {
-                // If SeSize is not in PaperSizeList, for example still "-Default-", IndexOf
-                // returns -1 and the indexer throws.
+                // SeSize is one of PaperSizeList, since choosing a printer selects its first
+                // paper when the size is not among its papers.
                 pt.SeMedia = _mediaList[PaperSizeList.IndexOf(SeSize)];
             }
 

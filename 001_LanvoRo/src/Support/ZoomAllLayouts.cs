@@ -55,7 +55,8 @@ public class ZoomAllLayouts
     {
         LayoutManager layoutMgr = LayoutManager.Current;
         ObjectId layoutId = layoutMgr.GetLayoutId(name);
-        return tr.GetObject(layoutId, OpenMode.ForRead) as Layout;
+        // Opened for write: the plot settings validator changes the layout.
+        return tr.GetObject(layoutId, OpenMode.ForWrite) as Layout;
     }
 
     /// <summary>
@@ -245,7 +246,8 @@ public class ZoomAllLayouts
             using (Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument
                        .LockDocument())
             {
-                List<Layout> layouts = new List<Layout>();
+                // Names and tab orders are kept, since the layouts close with the transaction.
+                List<(string LayoutName, int TabOrder)> layouts = new List<(string LayoutName, int TabOrder)>();
 
                 using (Autodesk.AutoCAD.DatabaseServices.Transaction transaction =
                        acadDoc.TransactionManager.StartTransaction())
@@ -266,7 +268,7 @@ public class ZoomAllLayouts
                                 psv.SetPlotCentered(layout, true);
                                 psv.SetStdScaleType(layout, StdScaleType.ScaleToFit);
                                 psv.RefreshLists(layout);
-                                layouts.Add(layout);
+                                layouts.Add((layout.LayoutName, layout.TabOrder));
 
                                 RecreateViewports(transaction, acadDoc, layout.LayoutName);
                                 ed.UpdateScreen();
@@ -278,7 +280,7 @@ public class ZoomAllLayouts
                     transaction.Commit();
                 }
 
-                foreach (Layout layout in layouts.OrderByDescending(layout => layout.TabOrder))
+                foreach (var layout in layouts.OrderByDescending(layout => layout.TabOrder))
                 {
                     LayoutManager.Current.CurrentLayout = layout.LayoutName;
                     await ed.CommandAsync("_.ZOOM", "_all");

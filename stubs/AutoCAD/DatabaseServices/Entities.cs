@@ -230,7 +230,20 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public string Name => NameOf(BlockTableRecord);
 
+        /// <summary>The attribute references of this insert: the objects it owns.</summary>
+        public ObjectIdCollection AttributeCollection => new ObjectIdCollection(Db.Owned(Handle).Select(o => o.ObjectId).ToArray());
+
         public bool IsDynamicBlock => !DynamicBlock.IsNull;
+
+        /// <summary>Copies the block's entities into the space that holds this insert, where the insert shows them.</summary>
+        public void ExplodeToOwnerSpace()
+        {
+            ObjectId[] ids = Db.Owned(BlockTableRecord.HandleValue).Select(o => o.ObjectId).ToArray();
+            var mapping = new IdMapping();
+            Db.WblockCloneObjects(new ObjectIdCollection(ids), Owner, mapping, DuplicateRecordCloning.Replace, false);
+            Matrix3d transform = Matrix3d.Displacement(Point3d.Origin.GetVectorTo(Position)) * Matrix3d.Scaling(Scale, Point3d.Origin);
+            foreach (ObjectId id in ids) ((Entity)Db.Open(mapping[id].Value, false)).TransformBy(transform);
+        }
 
         public ObjectId DynamicBlockTableRecord => IsDynamicBlock ? DynamicBlock : BlockTableRecord;
 
@@ -287,7 +300,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public string ActiveFileName { get; set; }
     }
 
-    /// <summary>An embedded OLE object: its lower-left corner and its size in drawing units.</summary>
+    /// <summary>An embedded OLE object: its upper-left corner (Location) and its size in drawing units.</summary>
     public class Ole2Frame : Entity
     {
         [JsonProperty]
@@ -299,7 +312,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         [JsonProperty]
         public double WcsHeight { get; set; }
 
-        internal override Extents3d? Extents => Extents3d.FromCorner(Location, WcsWidth, WcsHeight);
+        internal override Extents3d? Extents => Extents3d.FromCorner(new Point3d(Location.X, Location.Y - WcsHeight, Location.Z), WcsWidth, WcsHeight);
 
         public override void TransformBy(Matrix3d transform)
         {

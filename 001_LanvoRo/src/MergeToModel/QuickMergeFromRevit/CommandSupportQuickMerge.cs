@@ -273,8 +273,9 @@ namespace LanvoRo.MergeToModel.QuickMergeFromRevit
 
         private bool ShouldDeleteLayoutLogic(Layout layout)
         {
-            // Only tabs at order 0 to 2 are candidates, so a later tab called "Layout1" is kept.
-            if (layout.TabOrder > 2) return false; // Only the first tabs can be default layouts
+            // Only tabs at order 0 to 2 are candidates, so a later tab called "Layout1" is kept,
+            // and so is a merged sheet, whatever its name ends in.
+            if (layout.TabOrder > 2 || _layoutNames.Contains(layout.LayoutName)) return false; // Only the first tabs can be default layouts
 
             string numStr = ExtractLastNumbers(layout.LayoutName);
             // If the number is 1 or 2, it is a default layout we want to delete
