@@ -42,15 +42,15 @@ public class SheetsTo1DwgMultiLayoutCmd : IExternalCommand
                     PluginActivityService.ReportError = "No Error ♥";
                 }
                 transGr.RollBack();
-                doc.Dispose();
                 new PluginActivityService("Multi-layout");
             }
 
             // Cancelled is returned on every path, as the other export commands do.
             return Result.Cancelled;
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            new ShowError(ex).Show();
             new PluginActivityService("Multi-layout");
             return Result.Cancelled;
         }

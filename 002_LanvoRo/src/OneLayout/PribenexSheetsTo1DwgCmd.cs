@@ -1,7 +1,8 @@
 /*
  * A passed licence check gates the rest; a transaction group then wraps the settings setup and the
  * modal dialog, so a single rollback undoes whatever both committed. The normal path and the
- * exception path each create the same PluginActivityService entry and return Cancelled.
+ * exception path each create a PluginActivityService entry and return Cancelled; the exception
+ * path first logs and shows the error.
  */
 using System;
 using System.Windows.Interop;
@@ -67,13 +68,13 @@ namespace LanvoRo.OneLayout
                     // Rolls back whatever the dialog returned; rst is never read.
                     tGroup.RollBack();
                 }
-                doc.Dispose();
                 var log = new PluginActivityService("1-layout");
                 return Result.Cancelled;
             }
             catch (Exception e)
             {
-                // Logs the same entry as the normal path; the exception itself is not recorded.
+                // The error is logged and shown, and the activity entry then carries it.
+                new ShowError(e).Show();
                 var log = new PluginActivityService("1-layout");
                 return Result.Cancelled;
             }

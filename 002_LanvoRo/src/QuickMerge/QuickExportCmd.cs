@@ -64,7 +64,6 @@ public class QuickExportCmd : IExternalCommand
                     PluginActivityService.ReportError = "No Error ♥";
                 }
                 transGr.RollBack();
-                doc.Dispose();
                 new PluginActivityService( "LTM" );
             }
 
@@ -73,6 +72,8 @@ public class QuickExportCmd : IExternalCommand
         }
         catch (Exception ex)
         {
+            // Logged and shown; the activity record then carries the error.
+            new ShowError(ex).Show();
             new PluginActivityService( "LTM" );
             return Result.Cancelled;
         }
