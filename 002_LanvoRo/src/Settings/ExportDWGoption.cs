@@ -2,8 +2,8 @@
  * Exports a single sheet to its own DWG file, and creates or fetches a named DWG export setup in
  * the document. CreateAppExportSettings stores the found or created setup in the static
  * DwgSettings and returns its options. When it creates the setup, it fills in defaults inside a
- * transaction and calls ReadJson. ReadJson picks an export unit from the document's display units
- * and then from a general settings JSON file.
+ * transaction and calls ReadJson. ReadJson picks the setup's export unit from the document's display
+ * units and then from a general settings JSON file.
  */
 using System;
 using System.Collections.Generic;
@@ -73,6 +73,7 @@ namespace LanvoRo.Settings
                     exportOptions.Colors = ExportColorMode.TrueColorPerView;
 
                     ReadJson(doc);
+                    exportOptions.TargetUnit = targetUnit;
                     // The edited options are kept only once SetDWGExportOptions writes them back
                     // to the setup.
                     DwgSettings.SetDWGExportOptions(exportOptions);

@@ -89,6 +89,9 @@ namespace Autodesk.Revit.DB
         [JsonProperty]
         public ExportColorMode Colors { get; set; }
 
+        [JsonProperty]
+        public ExportUnit TargetUnit { get; set; }
+
         [JsonProperty("LayerTable")]
         internal List<ExportLayerInfo> Layers { get; set; } = new List<ExportLayerInfo>();
 
