@@ -86,12 +86,13 @@ namespace LanvoRo.SheetList
             
         }
 
-        private void SheetListWpf_OnLoaded(object sender, RoutedEventArgs e)
+        private async void SheetListWpf_OnLoaded(object sender, RoutedEventArgs e)
         {
             
-            // Not awaited, so the window finishes loading and LoadAllSheets shows its own waiting
-            // window over it.
-            LoadAllSheets();
+            // The window finishes loading while LoadAllSheets shows its own waiting window over
+            // it; a failure while collecting or sorting the sheets is shown.
+            try { await LoadAllSheets(); }
+            catch (Exception ex) { MyMsgBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error); }
         }
 
          private async void RuleBtn_OnClick(object sender, RoutedEventArgs e)
@@ -169,36 +170,33 @@ namespace LanvoRo.SheetList
 
             List<string> ruleNameList = new List<string>();
             
-            await Task.Run(() =>
+            // The sort reads sheet parameters, so it runs on the UI thread: the Revit API may be
+            // called from no other.
+            var comparer = new AlphanumericComparer();
+            IOrderedEnumerable<ViewSheet> query = null;
+
+            // The first rule is always the main key; only later rules are checked for the
+            // <None> marker.
+            var firstRule = rules[0];
+            ruleNameList.Add(firstRule.ParamName);
+
+            query = _vm.AllSheetViews
+                .OrderBy(x => GetParamValue(x, firstRule), (IComparer<string>)comparer);
+
+            for (int i = 1; i < rules.Count; i++)
             {
-                var comparer = new AlphanumericComparer();
-                IOrderedEnumerable<ViewSheet> query = null;
-                
-                // The first rule is always the main key; only later rules are checked for the
-                // <None> marker.
-                var firstRule = rules[0];
-                ruleNameList.Add(firstRule.ParamName);
-                
-                query = _vm.AllSheetViews
-                    .OrderBy(x => GetParamValue(x, firstRule), (IComparer<string>)comparer);
-                
-                for (int i = 1; i < rules.Count; i++)
-                {
-                    var rule = rules[i];
+                var rule = rules[i];
 
-                    if (rule.ParamName.Equals(_none))
-                        continue;
-                    
-                    ruleNameList.Add(rule.ParamName);
+                if (rule.ParamName.Equals(_none))
+                    continue;
 
-                    query = query.ThenBy(x => GetParamValue(x, rule), (IComparer<string>)comparer);
-                }
+                ruleNameList.Add(rule.ParamName);
 
-                // The ordered query is lazy, so ToList is what actually runs the sort on the
-                // background thread.
-                sortedList = query.ToList();
-                
-            });
+                query = query.ThenBy(x => GetParamValue(x, rule), (IComparer<string>)comparer);
+            }
+
+            // The ordered query is lazy, so ToList is what actually runs the sort.
+            sortedList = query.ToList();
 
             // The label is a UI element, so it is set through its dispatcher; with rules "Sheet
             // Number" and "Sheet Name" it reads "Sheet Number > Sheet Name".
@@ -258,19 +256,16 @@ namespace LanvoRo.SheetList
 
                 _vm.AllViewsExtension = new ObservableCollection<ViewExtensionSheet>();
                 
-                await Task.Run(() =>
-                {
-                    // The collector and sort run off the UI thread while the waiting window stays
-                    // up.
-                    _vm.AllSheetViews = new FilteredElementCollector(_vm.Doc)
-                        .OfClass(typeof(ViewSheet))
-                        .Cast<ViewSheet>()
-                        .Where(v => v.IsTemplate == false && v.ViewType == ViewType.DrawingSheet)
-                        .OrderBy(sheet => Regex.Replace(sheet.SheetNumber, @"(\d+)",
-                            match => match.Value.PadLeft(10, '0')),
-                            new AlphanumericComparer())
-                        .ToList();
-                });
+                // The collector and sort run on the UI thread, the only one the Revit API may be
+                // called from, while the waiting window is up.
+                _vm.AllSheetViews = new FilteredElementCollector(_vm.Doc)
+                    .OfClass(typeof(ViewSheet))
+                    .Cast<ViewSheet>()
+                    .Where(v => v.IsTemplate == false && v.ViewType == ViewType.DrawingSheet)
+                    .OrderBy(sheet => Regex.Replace(sheet.SheetNumber, @"(\d+)",
+                        match => match.Value.PadLeft(10, '0')),
+                        new AlphanumericComparer())
+                    .ToList();
 
                 // A null or empty result means no usable saved rules, so the sheets keep their
                 // sheet-number order.
@@ -330,8 +325,8 @@ namespace LanvoRo.SheetList
                     await Task.Delay(1);
                 }
 
-                // Update collections once at the end
-                _vm.PaperSizeList.AddRange(tempPaperSizes);
+                // Update collections once at the end, each paper size listed once
+                _vm.PaperSizeList.AddRange(tempPaperSizes.Except(_vm.PaperSizeList).ToList());
         
                 // Add all extensions at once
                 foreach (var ext in tempViewExtensions)

@@ -1,8 +1,9 @@
 /*
  * Works out each sheet's paper size, height and width, and caches the three lists in a JSON file
- * matched by document title and sheet count. GetPaperSizeEachSheet first tries ReadSheetList and
- * returns the cached lists on a hit. Otherwise it rebuilds them from each sheet's title block
- * and saves them through WriteSheetList. The lists live in static fields, so every caller gets the
+ * matched by document title, sheet count and a key of the sheets in their order and the title
+ * blocks with their sizes. GetPaperSizeEachSheet first tries ReadSheetList and returns the cached
+ * lists on a hit. Otherwise it rebuilds them from each sheet's title block and saves them through
+ * WriteSheetList. The lists live in static fields, so every caller gets the
  * same list instances until the next rebuild.
  */
 #region
@@ -104,7 +105,8 @@ public static class ViewTools
             var mtNames = new EvvaliaMayman();
             mtNames = Newtonsoft.Json.JsonConvert.DeserializeObject<EvvaliaMayman>(jsonRead);
 
-            if (doc.Title != mtNames.DocTitle || vsList.Count != mtNames.SheetCount) return false;
+            if (doc.Title != mtNames.DocTitle || vsList.Count != mtNames.SheetCount ||
+                GetSheetKey(doc, vsList) != mtNames.SheetKey) return false;
 
             _sizeList = mtNames.sizeList;
             _heightList = mtNames.heightList;
@@ -129,17 +131,28 @@ public static class ViewTools
             heightList = _heightList,
             widthList = _widthList,
             DocTitle = doc.Title,
-            SheetCount = vsList.Count
+            SheetCount = vsList.Count,
+            SheetKey = GetSheetKey(doc, vsList)
         };
         var json = Newtonsoft.Json.JsonConvert.SerializeObject(mtNames, Newtonsoft.Json.Formatting.Indented);
         File.WriteAllText(AppConfig.Instance.Paths.SheetListFile, json);
     }
+
+    /// <summary>
+    /// What the sizes rest on: the sheets' ids in the order given, and each title block's id and
+    /// size, so other or reordered sheets and a changed title block miss the cache.
+    /// </summary>
+    private static string GetSheetKey(Document doc, List<ViewSheet> vsList) =>
+        string.Join(",", vsList.Select(vs => vs.Id)) + ";" + string.Join(",",
+            new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_TitleBlocks).WhereElementIsNotElementType()
+                .Select(tb => $"{tb.Id}:{tb.get_Parameter(BuiltInParameter.SHEET_WIDTH)?.AsDouble()}x{tb.get_Parameter(BuiltInParameter.SHEET_HEIGHT)?.AsDouble()}"));
 
     public class EvvaliaMayman
     {
         public string DocTitle;
         public List<double> heightList;
         public double SheetCount;
+        public string SheetKey;
         public List<string> sizeList;
         public List<double> widthList;
     }
