@@ -190,13 +190,14 @@ namespace LanvoRo.MultiLayout
                 {
                     // SettingList and DWGSettings are read as parallel lists: if SelectedSL is at
                     // index 2, DWGSettings[2] supplies the options. If the lookup throws, for
-                    // example when IndexOf returns -1, the error is swallowed and the previous
-                    // dwgExportOptions stay in use.
+                    // example when IndexOf returns -1, the error is shown and the run stops.
                     ExportDWGSettings source = _viewModel.DWGSettings[_viewModel.SettingList.IndexOf(_viewModel.SelectedSL)];
                     dwgExportOptions = source.GetDWGExportOptions();
                 }
-                catch
+                catch (Exception ex)
                 {
+                    MyMsgBox.Show(ex.Message, string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    return false;
                 }
                 result = true;
             }
@@ -397,8 +398,11 @@ namespace LanvoRo.MultiLayout
             }
             catch (Autodesk.Revit.Exceptions.ArgumentException)
             {
+                // Retried once with the fallback options; if that fails too, the error is shown
+                // and the remaining sheets are still exported.
                 ApplyFallbackDWGOptions();
-                new ExportDWGoption(dwgExportOptions, _viewModel, vs.Id, directory.FullName, exName);
+                try { new ExportDWGoption(dwgExportOptions, _viewModel, vs.Id, directory.FullName, exName); }
+                catch (Exception ex) { MyMsgBox.Show($"Export failed:\n{ex.Message}", "Export Error", MessageBoxButton.OK, MessageBoxImage.Hand); }
             }
             catch (IOException ex)
             {
@@ -625,38 +629,33 @@ namespace LanvoRo.MultiLayout
         }
         private void WriteExportSheets()
         {
-            try
+            // Holds the AutoCAD side of the run: the sheet file paths in export order, the
+            // paper size and orientation lists, the merged file path and the merge options.
+            // RunAcadSilent is always written as false.
+            ExportSheetsClassForAcad exportSheetsVm = new ExportSheetsClassForAcad
             {
-                // Holds the AutoCAD side of the run: the sheet file paths in export order, the
-                // paper size and orientation lists, the merged file path and the merge options.
-                // RunAcadSilent is always written as false.
-                ExportSheetsClassForAcad exportSheetsVm = new ExportSheetsClassForAcad
-                {
-                    RunAcadVisible = _viewModel.RunAcadVisible,
-                    RunAcadSilent = false,
-                    NoMerging = _viewModel.NoMerging,
-                    SheetFiles = _sheetFiles,
-                    PaperWidthList = _paperWidthList,
-                    PaperHeightList = _paperHeightList,
-                    OrientationList = _orientationList,
-                    PrinterName = _printerName,
-                    ChangeColorEntity = _viewModel.ChangeColorEntity,
-                    RasterToOle = _viewModel.RasterToOle,
-                    OpenFile2 = _viewModel.OpenFile2,
-                    ShowSettings = _viewModel.ShowSettings,
-                    FilePath = _filePath,
-                    ProjectDir = _projectDir.FullName,
-                    MergeLayers = _viewModel.MergeLayers,
-                    AutoAudit = _viewModel.AutoAudit,
-                    GenSheetSetManager = _viewModel.GenSheetSetManager
-                };
-                string s = Newtonsoft.Json.JsonConvert.SerializeObject(exportSheetsVm, Newtonsoft.Json.Formatting.Indented);
-                // A failed write is silently ignored and RunAcad is still called afterwards.
-                File.WriteAllText(AppConfig.Instance.Paths.AcadCmdFile, s);
-            }
-            catch
-            {
-            }
+                RunAcadVisible = _viewModel.RunAcadVisible,
+                RunAcadSilent = false,
+                NoMerging = _viewModel.NoMerging,
+                SheetFiles = _sheetFiles,
+                PaperWidthList = _paperWidthList,
+                PaperHeightList = _paperHeightList,
+                OrientationList = _orientationList,
+                PrinterName = _printerName,
+                ChangeColorEntity = _viewModel.ChangeColorEntity,
+                RasterToOle = _viewModel.RasterToOle,
+                OpenFile2 = _viewModel.OpenFile2,
+                ShowSettings = _viewModel.ShowSettings,
+                FilePath = _filePath,
+                ProjectDir = _projectDir.FullName,
+                MergeLayers = _viewModel.MergeLayers,
+                AutoAudit = _viewModel.AutoAudit,
+                GenSheetSetManager = _viewModel.GenSheetSetManager
+            };
+            string s = Newtonsoft.Json.JsonConvert.SerializeObject(exportSheetsVm, Newtonsoft.Json.Formatting.Indented);
+            // Not wrapped in try: a failed write reaches btnOk_Click, which shows it, and AutoCAD
+            // is not started on an older file.
+            File.WriteAllText(AppConfig.Instance.Paths.AcadCmdFile, s);
         }
         private void ReadExportSheets()
         {
@@ -723,7 +722,8 @@ namespace LanvoRo.MultiLayout
                 _viewModel.ChangeColorEntity = exportSettingsRvtClass.ChangeColorEntity;
                 _viewModel.RasterToOle = exportSettingsRvtClass.RasterToOle;
                 _viewModel.RunAcadVisible = exportSettingsRvtClass.RunAcadVisible;
-                _viewModel.NoMerging = exportSettingsRvtClass.NoMerging;
+                // Merging stays off while the AutoCAD add-in is unavailable.
+                _viewModel.NoMerging = exportSettingsRvtClass.NoMerging || AddinStt.Content?.ToString() == UNAVAILABLE;
                 _viewModel.OpenFile2 = exportSettingsRvtClass.OpenFile2;
                 _viewModel.ShowSettings = exportSettingsRvtClass.ShowSettings;
                 _viewModel.MergeLayers = exportSettingsRvtClass.MergeLayers;

@@ -60,6 +60,8 @@ namespace LanvoRo.MultiLayout
 
         public void Close()
         {
+            // Waits for the window thread to have made the window, so an early Close is not lost.
+            SpinWait.SpinUntil(() => _window != null || !_uiThread.IsAlive);
             if (_window != null && _uiThread.IsAlive)
                 _window.Dispatcher.Invoke(() => _window.Close());
         }

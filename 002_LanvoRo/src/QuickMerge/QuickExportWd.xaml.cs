@@ -233,7 +233,7 @@ public partial class QuickExportWd : Window
 
     /// <summary>
     /// DWGSettings and SettingList are matched by index. If SelectedSL is not found, the index is
-    /// -1 and the lookup throws. The empty catch then leaves dwgExportOptions at its earlier value.
+    /// -1 and the lookup throws. The catch then shows the error and the run stops.
     /// </summary>
     private bool StartRun(object sender, RoutedEventArgs e)
     {
@@ -244,8 +244,10 @@ public partial class QuickExportWd : Window
             var dwgSetting = _viewModel.DWGSettings[_viewModel.SettingList.IndexOf(_viewModel.SelectedSL)];
             dwgExportOptions = dwgSetting.GetDWGExportOptions();
         }
-        catch
+        catch (Exception ex)
         {
+            MyMsgBox.Show(ex.Message, string.Empty, MessageBoxButton.OK, MessageBoxImage.Error);
+            return false;
         }
 
         return true;
@@ -446,9 +448,10 @@ public partial class QuickExportWd : Window
 
     /// <summary>
     /// The target path is recorded before the export is tried, so failed sheets are recorded too.
-    /// An ArgumentException triggers a retry with the fallback options. An IOException only shows a
-    /// message, with no retry. Any other error shows its full text and retries with default
-    /// DWGExportOptions. Exceptions thrown during a retry go up to the catch in btnOk_Click.
+    /// An ArgumentException triggers a retry with the fallback options, whose failure is shown so
+    /// the other sheets still export. An IOException only shows a message, with no retry. Any other
+    /// error shows its full text and retries with default DWGExportOptions; an exception thrown
+    /// during that retry goes up to the catch in btnOk_Click.
     /// </summary>
     private void RunIfError(ViewSheet vs, DirectoryInfo directory)
     {
@@ -467,7 +470,8 @@ public partial class QuickExportWd : Window
         catch (Autodesk.Revit.Exceptions.ArgumentException)
         {
             ApplyFallbackDWGOptions();
-            new ExportDWGoption(dwgExportOptions, _viewModel, vs.Id, directory.FullName, exp);
+            try { new ExportDWGoption(dwgExportOptions, _viewModel, vs.Id, directory.FullName, exp); }
+            catch (Exception ex) { MyMsgBox.Show("Export failed:\n" + ex.Message, "Export Error", MessageBoxButton.OK, MessageBoxImage.Error); }
         }
         catch (IOException ioEx)
         {

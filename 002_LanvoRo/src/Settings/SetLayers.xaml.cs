@@ -55,6 +55,7 @@ namespace LanvoRo.Settings
             var waitWd = new LoadingWpf();
             // Owned by this window so it stays above it while the source file opens.
             waitWd.Owner = this;
+            Document localDoc = null;
             try
             {
                 waitWd.Show();
@@ -69,7 +70,7 @@ namespace LanvoRo.Settings
                     return;
                 }
                 
-                Document localDoc =
+                localDoc =
                  OpenDocs.OpenDocumentFile(_vm.UiApp, BrownSavePath.PathX, false);
                 // Paths are compared so the active model cannot be picked as its own source.
                 if (localDoc.PathName == _vm.Doc.PathName)
@@ -120,8 +121,9 @@ namespace LanvoRo.Settings
             catch (Exception ex)
             {
                 // Any failure, including one while opening the source file, is shown in a message
-                // box instead of reaching Revit.
+                // box instead of reaching Revit, and a source model left open is closed unsaved.
                 LanvoRoMessageBox.MyMsgBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                if (localDoc != null && localDoc.PathName != _vm.Doc.PathName) localDoc.Close(false);
                 
             }
             finally

@@ -441,10 +441,10 @@ public class PribenexSheetsTo1DwgVm : ViewModelBase
             NoAsIndicated = mtNames.NoAsIndicated;
             DirPath = mtNames.DirPath;
 
-            // Recreates the saved output folder if it no longer exists. A null or empty DirPath
-            // throws here and ends the restore.
-            var dI = new DirectoryInfo(DirPath);
-            if (dI.Exists == false) Directory.CreateDirectory(dI.FullName);
+            // Recreates the saved output folder if it no longer exists; a folder never set is
+            // skipped.
+            var dI = string.IsNullOrEmpty(DirPath) ? null : new DirectoryInfo(DirPath);
+            if (dI?.Exists == false) Directory.CreateDirectory(dI.FullName);
 
             SeFileName = mtNames.SeFileName;
             SePortraitIndex = mtNames.SePortraitIndex;
