@@ -629,33 +629,40 @@ namespace LanvoRo.MultiLayout
         }
         private void WriteExportSheets()
         {
-            // Holds the AutoCAD side of the run: the sheet file paths in export order, the
-            // paper size and orientation lists, the merged file path and the merge options.
-            // RunAcadSilent is always written as false.
-            ExportSheetsClassForAcad exportSheetsVm = new ExportSheetsClassForAcad
+            try
             {
-                RunAcadVisible = _viewModel.RunAcadVisible,
-                RunAcadSilent = false,
-                NoMerging = _viewModel.NoMerging,
-                SheetFiles = _sheetFiles,
-                PaperWidthList = _paperWidthList,
-                PaperHeightList = _paperHeightList,
-                OrientationList = _orientationList,
-                PrinterName = _printerName,
-                ChangeColorEntity = _viewModel.ChangeColorEntity,
-                RasterToOle = _viewModel.RasterToOle,
-                OpenFile2 = _viewModel.OpenFile2,
-                ShowSettings = _viewModel.ShowSettings,
-                FilePath = _filePath,
-                ProjectDir = _projectDir.FullName,
-                MergeLayers = _viewModel.MergeLayers,
-                AutoAudit = _viewModel.AutoAudit,
-                GenSheetSetManager = _viewModel.GenSheetSetManager
-            };
-            string s = Newtonsoft.Json.JsonConvert.SerializeObject(exportSheetsVm, Newtonsoft.Json.Formatting.Indented);
-            // Not wrapped in try: a failed write reaches btnOk_Click, which shows it, and AutoCAD
-            // is not started on an older file.
-            File.WriteAllText(AppConfig.Instance.Paths.AcadCmdFile, s);
+                // Holds the AutoCAD side of the run: the sheet file paths in export order, the
+                // paper size and orientation lists, the merged file path and the merge options.
+                // RunAcadSilent is always written as false.
+                ExportSheetsClassForAcad exportSheetsVm = new ExportSheetsClassForAcad
+                {
+                    RunAcadVisible = _viewModel.RunAcadVisible,
+                    RunAcadSilent = false,
+                    NoMerging = _viewModel.NoMerging,
+                    SheetFiles = _sheetFiles,
+                    PaperWidthList = _paperWidthList,
+                    PaperHeightList = _paperHeightList,
+                    OrientationList = _orientationList,
+                    PrinterName = _printerName,
+                    ChangeColorEntity = _viewModel.ChangeColorEntity,
+                    RasterToOle = _viewModel.RasterToOle,
+                    OpenFile2 = _viewModel.OpenFile2,
+                    ShowSettings = _viewModel.ShowSettings,
+                    FilePath = _filePath,
+                    ProjectDir = _projectDir.FullName,
+                    MergeLayers = _viewModel.MergeLayers,
+                    AutoAudit = _viewModel.AutoAudit,
+                    GenSheetSetManager = _viewModel.GenSheetSetManager
+                };
+                string s = Newtonsoft.Json.JsonConvert.SerializeObject(exportSheetsVm, Newtonsoft.Json.Formatting.Indented);
+                File.WriteAllText(AppConfig.Instance.Paths.AcadCmdFile, s);
+            }
+            catch (Exception ex)
+            {
+                // A failed write stops the run before AutoCAD starts on an older file; btnOk_Click
+                // shows it.
+                throw new IOException("The AutoCAD command file could not be written: " + ex.Message, ex);
+            }
         }
         private void ReadExportSheets()
         {
