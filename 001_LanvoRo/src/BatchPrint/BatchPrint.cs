@@ -214,7 +214,7 @@ namespace LanvoRo.BatchPrint
 
                                 // Use validator
                                 PlotSettingsValidator plotValidator = PlotSettingsValidator.Current;
-                                PlotSettings overrideSettings = new PlotSettings(ps.ModelType);
+                                using PlotSettings overrideSettings = new PlotSettings(ps.ModelType);
                                 // The saved page setup is copied, so overriding the window, scale
                                 // and centring never changes the stored setup.
                                 overrideSettings.CopyFrom(ps);

@@ -117,7 +117,7 @@ public partial class ConvertHatch
         PromptSelectionResult psr = doc.Editor.SelectAll(filter);
 
         if (psr.Status is PromptStatus.None or PromptStatus.Error)
-            yield return null;
+            yield break;
 
         // The iterator is lazy. The lock is taken and objects are opened only while the caller
         // enumerates, so the lock lasts as long as the caller's loop.

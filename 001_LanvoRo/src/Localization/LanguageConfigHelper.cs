@@ -14,9 +14,9 @@ namespace LanvoRo.Localization
     public static class LanguageConfigHelper
     {
         // Lưu ngôn ngữ vào file Json
-        public static void SaveLanguage(string language)
+        public static bool SaveLanguage(string language)
         {
-            // Every failure is swallowed, so the caller cannot tell whether the language was
+            // A failure is shown and false returned, so the caller knows the language was not
             // saved.
             try
             {
@@ -34,10 +34,12 @@ namespace LanvoRo.Localization
                 string json = JsonConvert.SerializeObject(settings, Formatting.Indented);
 
                 File.WriteAllText(filePath, json);
+                return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Bỏ qua báo lỗi ở đây
+                MyMsgBox.Show(ex.Message, "LanvoRo Notification!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                return false;
             }
         }
 

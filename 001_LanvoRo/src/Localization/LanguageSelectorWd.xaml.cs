@@ -61,8 +61,8 @@ namespace LanvoRo.Localization
             }
 
             // Only the file changes here. The loaded translations stay until a restart, which is
-            // why the message follows.
-            LanguageConfigHelper.SaveLanguage(_selectedLangCode);
+            // why the message follows; a file that could not be written asks for none.
+            if (!LanguageConfigHelper.SaveLanguage(_selectedLangCode)) return;
             var restartMessage = GetRestartMessage(_selectedLangCode);
 
             Hide(); // Ẩn đi 1 chút

@@ -48,7 +48,7 @@ namespace LanvoRo.MainCommands
             {
                 foreach (DBDictionaryEntry entry in layouts)
                 {
-                    var layout = entry.Value.OpenAs<Layout>(false, false, true);
+                    using var layout = entry.Value.OpenAs<Layout>(false, false, true);
 
                     // The Model layout is skipped because model space was already copied above.
                     if (layout.ModelType) continue;

@@ -187,7 +187,7 @@ namespace LanvoRo.MergeToModel
                 {
                     if (ri == null) continue;
 
-                    var rid = ri.ImageDefId.TryOpenAs<RasterImageDef>(false, true);
+                    using var rid = ri.ImageDefId.TryOpenAs<RasterImageDef>(false, true);
                     if (rid != null)
                     {
                         // mapping src → active path

@@ -108,7 +108,6 @@ namespace LanvoRo.MergeToModel
                     // Post processing
                     MergeLayers(mergedDrawingDoc, progressWindow);
                     mergedDrawingDoc.SendStringToExecute("._ZOOM _E ", true, false, false);
-                    DeleteOldFiles();
 
                     // Có thể nó đc save theo file gốc
                     if (!string.IsNullOrEmpty(_fileName))
@@ -117,6 +116,9 @@ namespace LanvoRo.MergeToModel
                             Path.Combine(Directory.GetParent(_projectDir).FullName, _fileName + "_LTM.dwg");
                         mergedDrawingDoc.Database.SaveAs(mergedDrawingPath, true, DwgVersion.AC1032, null);
                     }
+
+                    // The exported drawings go only once the merged one is saved.
+                    DeleteOldFiles();
                 }
                 catch (System.Exception ex)
                 {

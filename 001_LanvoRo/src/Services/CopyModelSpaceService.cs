@@ -163,7 +163,7 @@ namespace LanvoRo.Services
                 using (var ent = id.TryOpenAs<RasterImage>())
                 {
                     if (ent == null) continue;
-                    var def = ent.ImageDefId.TryOpenAs<RasterImageDef>();
+                    using var def = ent.ImageDefId.TryOpenAs<RasterImageDef>();
                     if (def != null && !map.ContainsKey(def.SourceFileName))
                     {
                         map[def.SourceFileName] = def.ActiveFileName;

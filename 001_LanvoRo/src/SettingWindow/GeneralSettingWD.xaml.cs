@@ -28,17 +28,20 @@ namespace LanvoRo.SettingWindow
             this.DataContext = this;
         }
 
+        /// <summary>Set by Cancel, so that closing writes nothing.</summary>
+        private bool _cancelled;
+
         private void SaveSettingsClick(object sender, RoutedEventArgs e)
         {
-            // Closing also raises the Closed event, so Save writes the file twice. Cancel writes
-            // it too, because of the Closed handler.
+            // Closing also raises the Closed event, so Save writes the file twice. Cancel does
+            // not write it.
             WriteJSon();
             this.Close();
         }
 
         private void GeneralSettingsWD_OnClosed(object sender, EventArgs e)
         {
-            WriteJSon();
+            if (!_cancelled) WriteJSon();
         }
 
         public void ReadJson()
@@ -73,6 +76,7 @@ namespace LanvoRo.SettingWindow
 
         private void Cancel_btn(object sender, RoutedEventArgs e)
         {
+            _cancelled = true;
             this.Close();
         }
     }

@@ -57,6 +57,8 @@ namespace LanvoRo.Support
 					PromptPointResult ppr = ed.GetPoint(ppo);
 					if (ppr.Status == PromptStatus.Cancel)
 					{
+						// Back on the sheet, as after a finished pick.
+						LayoutManager.Current.CurrentLayout = layoutName;
 						return;
 					}
 
@@ -68,6 +70,7 @@ namespace LanvoRo.Support
 					ppr = ed.GetPoint(ppo);
 					if (ppr.Status == PromptStatus.Cancel)
 					{
+						LayoutManager.Current.CurrentLayout = layoutName;
 						return;
 					}
 

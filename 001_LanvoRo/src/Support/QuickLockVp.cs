@@ -40,7 +40,9 @@ namespace LanvoRo.Support
 								// unlocked.
 								if (!layout.ModelType)
 								{
-									foreach (ObjectId viewportId in layout.GetViewports())
+									// The first viewport is the layout's own paper-space one, which is left as it is
+									// and not counted.
+									foreach (ObjectId viewportId in layout.GetViewports().Cast<ObjectId>().Skip(1))
 									{
 										var vp = viewportId.GetObjectAs<Viewport>();
 										if (isLock)

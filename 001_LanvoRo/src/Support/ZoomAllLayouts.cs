@@ -180,6 +180,8 @@ public class ZoomAllLayouts
             }
             catch
             {
+                // A viewport that stays is not made again.
+                viewportsData[idsToErase.IndexOf(id)] = null;
             }
         }
 
@@ -188,6 +190,7 @@ public class ZoomAllLayouts
         // applied. A failure leaves that viewport with whatever was already set.
         foreach (var data in viewportsData)
         {
+            if (data == null) continue;
             try
             {
                 using Viewport newVp = new Viewport();

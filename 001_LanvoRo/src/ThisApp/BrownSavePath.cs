@@ -38,7 +38,7 @@ namespace LanvoRo.ThisApp
             dialog.OverwritePrompt = true;
             dialog.CheckPathExists = true;
             dialog.DefaultExt = "rfa";
-            dialog.Filter = "Text files (*.txt)|*.txt|All files (*.*)|*.*";
+            dialog.Filter = "Family files (*.rfa)|*.rfa|All files (*.*)|*.*";
             dialog.FilterIndex = 1;
             // RestoreDirectory puts the process's current folder back after the dialog closes.
             dialog.RestoreDirectory = true;

@@ -11,11 +11,12 @@ namespace LanvoRo.MergeToModel.QuickMergeFromRevit
     {
         public void SheetsMergingCommand()
         {
-            ReadExportSheets();
             // Local vào controlled window builder
             var progressWindow = new ProgressWindow();
             try
             {
+                // A failed read is shown by the catch below.
+                ReadExportSheets();
                 var doc = Application.DocumentManager.MdiActiveDocument;
                 // AutoCAD stays hidden until the finally block; every path out of the try must
                 // reach ShowAutoCAD.

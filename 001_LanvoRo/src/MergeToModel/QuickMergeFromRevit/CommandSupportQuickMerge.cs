@@ -212,12 +212,15 @@ namespace LanvoRo.MergeToModel.QuickMergeFromRevit
                                 if (isProcessed) processedCount++;
 
                                 //2. Update Progress EVERY 5 ITEMS (or on 1st and last)
-                                // This drastically reduces Dispatcher overhead
-                                if (processedCount == 1 ||
-                                    processedCount % ProgressUpdateInterval == 0 ||
-                                    processedCount == totalLayouts)
+                                // This drastically reduces Dispatcher overhead. The count is of
+                                // the layouts gone through, processed or not, so it ends at the
+                                // total.
+                                int position = layoutIds.IndexOf(layoutId) + 1;
+                                if (position == 1 ||
+                                    position % ProgressUpdateInterval == 0 ||
+                                    position == totalLayouts)
                                 {
-                                    UpdateProgress(progressWindow, "REGENERATING LAYOUT", processedCount, totalLayouts);
+                                    UpdateProgress(progressWindow, "REGENERATING LAYOUT", position, totalLayouts);
                                 }
                             }
                             catch (System.Exception ex)
@@ -292,14 +295,15 @@ namespace LanvoRo.MergeToModel.QuickMergeFromRevit
         {
             try
             {
-                // Any read or parse failure is swallowed, leaving _projectDir unchanged, possibly
-                // null.
+                // A read or parse failure is passed on with its cause, since the merge has no
+                // folder without it.
                 string filePath = Path.Combine(AcadAppFolder.ScaleList);
                 string json = File.ReadAllText(filePath);
                 var layoutScaleInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<LayoutScaleInfo>(json);
                 _projectDir = layoutScaleInfo.ProjectDir;
             }
-            catch {
+            catch (Exception ex) {
+                throw new InvalidOperationException("The export settings could not be read: " + ex.Message, ex);
             }
         }
     }
