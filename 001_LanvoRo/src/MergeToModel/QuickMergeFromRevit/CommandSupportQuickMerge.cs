@@ -199,23 +199,21 @@ namespace LanvoRo.MergeToModel.QuickMergeFromRevit
 
                         // 1. Initialize Progress UI
                         int totalLayouts = layoutIds.Count;
-                        int processedCount = 0;
+                        int position = 0; // The layouts gone through, processed or not
                         int validLayoutIndex = 0; // The counter for your formatted layout names
 
                         foreach (ObjectId layoutId in layoutIds)
                         {
                             try
                             {
+                                position++;
                                 // Helper returns true if the layout belongs to a merged drawing
                                 // We pass 'validLayoutIndex' by ref to increment it inside the helper
-                                var isProcessed = ProcessSingleLayout(tr, layoutId, ref validLayoutIndex);
-                                if (isProcessed) processedCount++;
+                                ProcessSingleLayout(tr, layoutId, ref validLayoutIndex);
 
                                 //2. Update Progress EVERY 5 ITEMS (or on 1st and last)
                                 // This drastically reduces Dispatcher overhead. The count is of
-                                // the layouts gone through, processed or not, so it ends at the
-                                // total.
-                                int position = layoutIds.IndexOf(layoutId) + 1;
+                                // the layouts gone through, so it ends at the total.
                                 if (position == 1 ||
                                     position % ProgressUpdateInterval == 0 ||
                                     position == totalLayouts)
