@@ -47,11 +47,11 @@ namespace LanvoRo.Tests
             foreach ((string file, string sheetName) in new[] { ("MergeA101.json", "A101 - Ground Floor Plan"), ("MergeA102.json", "A102 - Roof Plan") })
             {
                 Database db = Sheet(file);
-                new CopyModelSpaceService().Copy(db, ref maxP, out Vector3d newOffset, out bool isCancel);
+                new CopyModelSpaceService().Copy(db, ref maxP, out Vector3d newOffset, out bool isEmptyModelSpace);
                 foreach (DBDictionaryEntry entry in db.LayoutDictionaryId.OpenAs<DBDictionary>())
                 {
                     var layout = entry.Value.OpenAs<Layout>();
-                    if (!layout.ModelType) new CopyLayoutService().Copy(layout, sheetName, newOffset, isCancel);
+                    if (!layout.ModelType) new CopyLayoutService().Copy(layout, sheetName, newOffset, isEmptyModelSpace);
                 }
             }
 

@@ -13,10 +13,10 @@ namespace LanvoRo.Main
     {
         /// <summary>
         /// newOffset is the move CopyModelSpaceService gave the same file's model space, so each copied
-        /// viewport's view is moved by it and still shows that content. isCancel is that service's
+        /// viewport's view is moved by it and still shows that content. isEmptyModelSpace is that service's
         /// empty-model-space result: nothing was copied or moved, and the views stay as they are.
         /// </summary>
-        public void Copy(Layout layout, string sheetName, Vector3d newOffset, bool isCancel)
+        public void Copy(Layout layout, string sheetName, Vector3d newOffset, bool isEmptyModelSpace)
         {
             var doc = Application.DocumentManager.MdiActiveDocument;
 
@@ -37,7 +37,7 @@ namespace LanvoRo.Main
                 doc.Database.WblockCloneObjects(new ObjectIdCollection(ids), newLayout.BlockTableRecordId, idMap,
                     DuplicateRecordCloning.Replace, false);
 
-                if (!isCancel)
+                if (!isEmptyModelSpace)
                 {
                     foreach (var id in ids)
                     {

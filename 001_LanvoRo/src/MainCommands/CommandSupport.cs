@@ -208,13 +208,12 @@ namespace LanvoRo.MainCommands
         /// </summary>
         private void MergeProcess(Document activeDoc, List<string> dwgFiles, ProgressWindow progressWindow)
         {
-            var acDoc = activeDoc;
             var acPoint2d = Point2d.Origin; // Default start point (0,0)
 
             // Only ask for point if not in auto mode
             if (!AutoRunCmd())
             {
-                acPoint2d = GetUserPoint(acDoc);
+                acPoint2d = GetUserPoint(activeDoc);
             }
 
             ShowProgressBar(progressWindow);
@@ -222,7 +221,7 @@ namespace LanvoRo.MainCommands
 
             SheetsImportService sheetsImport = new();
 
-            using (acDoc.LockDocument())
+            using (activeDoc.LockDocument())
             {
                 // 1. First attempt
                 var failedList = new List<string>();
@@ -274,7 +273,7 @@ namespace LanvoRo.MainCommands
 
                 if (result == System.Windows.MessageBoxResult.Yes)
                 {
-                    List<string> failedFiles1 = [];
+                    List<string> failedFilesAgain = [];
 
                     foreach (var path in failedFiles)
                     {
@@ -284,12 +283,12 @@ namespace LanvoRo.MainCommands
                         }
                         catch
                         {
-                            failedFiles1.Add(path);
+                            failedFilesAgain.Add(path);
                         }
                     }
-                    if (failedFiles1.Any())
+                    if (failedFilesAgain.Any())
                     {
-                        var fileNamesAgain = failedFiles1.Select(Path.GetFileName).ToList();
+                        var fileNamesAgain = failedFilesAgain.Select(Path.GetFileName).ToList();
                         var listStringAgain = string.Join("\n- ", fileNamesAgain);
                         string MsgBoxMessageAgain = string.Format(
                             TranslationManager.Translate("Msg_MergeFailedFinal", "We tried but the following drawings could not be merged!\n- {0}\n---------------------------\nYou can use the 'Merge Drawings' command (AutoCAD -> LanvoRo tab)."), listStringAgain);
@@ -308,8 +307,7 @@ namespace LanvoRo.MainCommands
         /// </summary>
         protected void MergeDrawingInFolders(Document activeDoc, List<string> folders, ProgressWindow progressWindow)
         {
-            var acDoc = activeDoc;
-            var acDb = acDoc.Database;
+            var acDb = activeDoc.Database;
             ShowProgressBar(progressWindow);
             // Counters
             progressWindow.ProgressBar.Maximum = folders.Count;
@@ -318,7 +316,7 @@ namespace LanvoRo.MainCommands
             var acPoint2d = Point2d.Origin;
             int counter = 0;
 
-            using (acDoc.LockDocument())
+            using (activeDoc.LockDocument())
             {
                 // There is no per-file catch here. A failed import ends the whole folder merge and
                 // leaves the later folders unprocessed.
@@ -853,8 +851,7 @@ namespace LanvoRo.MainCommands
             // stays false and the command runs interactively.
             try
             {
-                var dir = Path.Combine(AcadAppFolder.AcadCmd);
-                var jsonString = File.ReadAllText(dir);
+                var jsonString = File.ReadAllText(AcadAppFolder.AcadCmd);
                 var exportSheets = JsonConvert.DeserializeObject<ExportSheetsClassForAcad>(jsonString);
                 _runAcadVisible = exportSheets.RunAcadVisible;
                 _sheetFiles = exportSheets.SheetFiles;
@@ -891,8 +888,7 @@ namespace LanvoRo.MainCommands
                 }
 
                 var jsonString = File.ReadAllText(AcadAppFolder.PrinterSettings);
-                AcadPrinters aPrinter = new();
-                aPrinter = JsonConvert.DeserializeObject<AcadPrinters>(jsonString);
+                AcadPrinters aPrinter = JsonConvert.DeserializeObject<AcadPrinters>(jsonString);
                 _printerList = aPrinter.Printers ?? new List<string>();
                 _sePrinter = aPrinter.SePrinter;
                 _seSize = aPrinter.SeSize;

@@ -31,7 +31,7 @@ namespace LanvoRo.MainCommands
 
 
             // Import Model Space
-            _copyModelSpaceService.Copy(dwg, ref maxP, out Vector3d newOffset, out bool isCancel);
+            _copyModelSpaceService.Copy(dwg, ref maxP, out Vector3d newOffset, out bool isEmptyModelSpace);
 
 
             // Import Layout
@@ -66,7 +66,7 @@ namespace LanvoRo.MainCommands
                     _copyLayoutService.Copy(layout,
                                             sheetName,
                                             newOffset,
-                                            isCancel);
+                                            isEmptyModelSpace);
 
                     // In autorun, or with result 1, only the first paper layout in dictionary
                     // order is copied.

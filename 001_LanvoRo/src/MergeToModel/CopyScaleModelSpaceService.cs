@@ -72,16 +72,16 @@ namespace LanvoRo.MergeToModel
 
                 if (toWblock.Count > 0)
                 {
-                    var map2 = new IdMapping();
+                    var idMap = new IdMapping();
                     destDb.WblockCloneObjects(toWblock, destDb.MsId(),
-                        map2,
+                        idMap,
                         DuplicateRecordCloning.Replace,
                         false);
 
                     foreach (ObjectId id in toWblock)
                     {
-                        if (!map2.Contains(id)) continue;
-                        ObjectId newId = map2[id].Value;
+                        if (!idMap.Contains(id)) continue;
+                        ObjectId newId = idMap[id].Value;
 
                         var NewEnt = newId.GetObjectAs<Entity>(true, false, true);
                         cloneds.Add(NewEnt);
@@ -128,14 +128,14 @@ namespace LanvoRo.MergeToModel
                     tr.AddNewlyCreatedDBObject(btrTemp, true);
 
                     // 2. Clone các Dimension vào block này THEO NHÓM
-                    IdMapping map2 = new IdMapping();
-                    destDb.WblockCloneObjects(toScale, btrId, map2,
+                    IdMapping idMap = new IdMapping();
+                    destDb.WblockCloneObjects(toScale, btrId, idMap,
                         DuplicateRecordCloning.Replace, false);
 
                     // 3. Tạo một BlockReference duy nhất tại gốc tọa độ
                     BlockReference br = new BlockReference(Point3d.Origin, btrId);
-                    BlockTableRecord ms1 = destDb.MsId().GetObjectAs<BlockTableRecord>(true, false, true);
-                    ms1.AppendEntity(br);
+                    BlockTableRecord destMs = destDb.MsId().GetObjectAs<BlockTableRecord>(true, false, true);
+                    destMs.AppendEntity(br);
                     tr.AddNewlyCreatedDBObject(br, true);
 
                     // 4. Thêm nhóm block vào danh sách xử lý scale

@@ -394,8 +394,7 @@ namespace LanvoRo.MergeToModel
         {
             try
             {
-                string filePath = Path.Combine(AcadAppFolder.ScaleList);
-                string jsonString = File.ReadAllText(filePath);
+                string jsonString = File.ReadAllText(AcadAppFolder.ScaleList);
                 LayoutScaleInfo settings = JsonConvert.DeserializeObject<LayoutScaleInfo>(jsonString);
 
                 _templatePath = settings.TemplatePath;

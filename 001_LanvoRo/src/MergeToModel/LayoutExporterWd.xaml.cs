@@ -134,8 +134,7 @@ namespace LanvoRo.MergeToModel
         {
             try
             {
-                string filePath = Path.Combine(AcadAppFolder.ScaleSettings);
-                string jsonString = File.ReadAllText(filePath);
+                string jsonString = File.ReadAllText(AcadAppFolder.ScaleSettings);
                 LayoutScaleInfo settings = JsonConvert.DeserializeObject<LayoutScaleInfo>(jsonString);
                 txtTemplatePath.Text = settings.TemplatePath;
                 rbScaleAsIndicated1to1.IsChecked = settings.GetExactScale;

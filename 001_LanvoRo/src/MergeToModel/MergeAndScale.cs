@@ -171,8 +171,7 @@ namespace LanvoRo.MergeToModel
                 OpenFileDialog.OpenFileDialogFlags.AllowMultiple
             );
             var dialogResult = openFileDialog.ShowModal();
-            var result = dialogResult.HasValue && dialogResult.Value;
-            if (result)
+            if (dialogResult.HasValue && dialogResult.Value)
             {
                 // Sort lại file list
                 return openFileDialog.GetFilenames()
@@ -300,10 +299,10 @@ namespace LanvoRo.MergeToModel
                     // Nếu tồn tại trong Master -> Tất cả các thư mục con trong group này đều map vào nó
                     initialLayerId = matchingOldId;
 
-                    foreach (var item2 in sortedLayers)
+                    foreach (var layerInfo in sortedLayers)
                     {
-                        layerMapping[item2.Layer.Id] = initialLayerId;
-                        layersToDelete.Add(item2.Layer.Id);
+                        layerMapping[layerInfo.Layer.Id] = initialLayerId;
+                        layersToDelete.Add(layerInfo.Layer.Id);
                     }
                 }
                 else
@@ -427,8 +426,7 @@ namespace LanvoRo.MergeToModel
         {
             try
             {
-                var path = Path.Combine(AcadAppFolder.ScaleList);
-                var jsonString = File.ReadAllText(path);
+                var jsonString = File.ReadAllText(AcadAppFolder.ScaleList);
                 // Deserialize JSON to a LayoutScale object
                 var layoutScaleInfo = JsonConvert.DeserializeObject<LayoutScaleInfo>(jsonString);
                 _resultScales = layoutScaleInfo.ScaleFactors;

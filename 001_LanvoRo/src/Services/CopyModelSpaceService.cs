@@ -96,7 +96,7 @@ namespace LanvoRo.Services
                         {
                             // Opened for read first, so proxy entities can be turned away before
                             // anything asks for write access.
-                            Entity cloned = idClone.GetObjectAs<Entity>(false, false, true) as Entity;
+                            Entity cloned = idClone.GetObjectAs<Entity>(false, false, true);
 
                             // ProxyEntity không được move
                             if (cloned is ProxyEntity)

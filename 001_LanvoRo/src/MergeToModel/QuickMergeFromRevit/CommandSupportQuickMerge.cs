@@ -81,7 +81,7 @@ namespace LanvoRo.MergeToModel.QuickMergeFromRevit
             // The bar maximum equals the file count, so an empty folder gives a maximum of zero
             // and the loop body never runs.
             NumberDwgs = progressWindow.ProgressBar.Maximum = dwgFiles.Count;
-            SheetsImportService  _importService = new SheetsImportService();
+            SheetsImportService  importService = new SheetsImportService();
             using (activeDoc.LockDocument())
             {
                 var failedFiles = new List<string>();
@@ -97,7 +97,7 @@ namespace LanvoRo.MergeToModel.QuickMergeFromRevit
                     {
                         // Any exception marks the file as failed without stopping the loop, so one
                         // bad drawing does not abort the whole merge.
-                        _importService.ImportSheets(file, ref maxPoint, true);
+                        importService.ImportSheets(file, ref maxPoint, true);
                     }
                     catch
                     {
@@ -110,7 +110,7 @@ namespace LanvoRo.MergeToModel.QuickMergeFromRevit
                 }
                 // Retry runs while the document is still locked and reuses the same service and
                 // maxPoint, so retried sheets follow the last successful one.
-                RetryMerge(failedFiles,_importService, ref maxPoint);
+                RetryMerge(failedFiles,importService, ref maxPoint);
             }
         }
         /// <summary>
@@ -295,8 +295,7 @@ namespace LanvoRo.MergeToModel.QuickMergeFromRevit
             {
                 // A read or parse failure is passed on with its cause, since the merge has no
                 // folder without it.
-                string filePath = Path.Combine(AcadAppFolder.ScaleList);
-                string json = File.ReadAllText(filePath);
+                string json = File.ReadAllText(AcadAppFolder.ScaleList);
                 var layoutScaleInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<LayoutScaleInfo>(json);
                 _projectDir = layoutScaleInfo.ProjectDir;
             }
