@@ -45,11 +45,11 @@ namespace LanvoRo.Lib
             double pageHeight = result.Value;
 
             // Ask for Width (mm).
-            var opts2 = new PromptDoubleOptions("\nEnter Media Width(mm): ");
-            var resultY = editor.GetDouble(opts2);
-            if (resultY.Status != Autodesk.AutoCAD.EditorInput.PromptStatus.OK)
+            var widthOpts = new PromptDoubleOptions("\nEnter Media Width(mm): ");
+            var widthResult = editor.GetDouble(widthOpts);
+            if (widthResult.Status != Autodesk.AutoCAD.EditorInput.PromptStatus.OK)
                 return;
-            double pageWidth = resultY.Value;
+            double pageWidth = widthResult.Value;
 
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
@@ -97,13 +97,13 @@ namespace LanvoRo.Lib
                                 layout.PlotPaperMargins.MaxPoint.Y;
                 }
 
-                PlotRotation mOffset = PlotRotation.Degrees000;
+                PlotRotation mRotation = PlotRotation.Degrees000;
                 if ((mWidth < pageWidth) || (mHeight < pageHeight))
                 {
                     if ((mWidth < pageHeight) || (mHeight < pageWidth))
                         continue;
 
-                    mOffset = PlotRotation.Degrees090;
+                    mRotation = PlotRotation.Degrees090;
                 }
 
                 double curOffset = Math.Abs((mWidth * mHeight) - (pageWidth * pageHeight));
@@ -111,7 +111,7 @@ namespace LanvoRo.Lib
                 {
                     bestMatch = mediaName;
                     bestOffset = curOffset;
-                    bestRotation = mOffset;
+                    bestRotation = mRotation;
 
                     if (bestOffset == 0)
                         break;

@@ -25,8 +25,8 @@ namespace LanvoRo.Support
 			TypedValue[] filList = new TypedValue[2];
 			// DXF group 67 = 1 limits the pick to paper-space entities and group 0 to viewports,
 			// so the model-space window viewports are never offered.
-			filList.SetValue(new TypedValue(67, 1), 0);
-			filList.SetValue(new TypedValue(0, "VIEWPORT"), 1);
+			filList.SetValue(new TypedValue((int)DxfCode.ViewportVisibility, 1), 0);
+			filList.SetValue(new TypedValue((int)DxfCode.Start, "VIEWPORT"), 1);
 			PromptSelectionOptions pso = new PromptSelectionOptions();
 			pso.MessageForAdding = "Pick a viewport!";
 			pso.SingleOnly = true;

@@ -29,7 +29,7 @@ namespace LanvoRo.Support
 					using (Transaction trans = doc.TransactionManager.StartTransaction())
 					{
 						var lytDict = trans.GetObject(db.LayoutDictionaryId, OpenMode.ForWrite) as DBDictionary;
-						int layoutCount = 0;
+						int viewportCount = 0;
 						foreach (var item in lytDict)
 						{
 							var obj = trans.GetObject(item.Value, OpenMode.ForWrite);
@@ -56,7 +56,7 @@ namespace LanvoRo.Support
 
 										// The counter counts viewports, not layouts, and matches
 										// the count shown in the message.
-										layoutCount++;
+										viewportCount++;
 									}
 								}
 							}
@@ -64,7 +64,7 @@ namespace LanvoRo.Support
 
 						// The message shows before commit, so a later commit failure goes to the
 						// command line after the user has seen the count.
-						Show($"{layoutCount} viewports set display lock: {isLock}.", "LanvoRo Notification!");
+						Show($"{viewportCount} viewports set display lock: {isLock}.", "LanvoRo Notification!");
 						trans.Commit();
 					}
 				}

@@ -194,7 +194,7 @@ public class SheetSetManager
 
         subset.SetPromptForDwt(promptForDWT);
 
-        return (object)subset as AcadInterop.AcSmSubset;
+        return subset as AcadInterop.AcSmSubset;
     }
 
     /// <summary>
@@ -209,7 +209,7 @@ public class SheetSetManager
 
         if (component.GetTypeName() == "AcSmSubset")
         {
-            var subset = (object)component as AcadInterop.AcSmSubset;
+            var subset = component as AcadInterop.AcSmSubset;
             sheet = subset.AddNewSheet(name, description);
             subset.InsertComponent(sheet, null);
         }
@@ -241,7 +241,7 @@ public class SheetSetManager
         AcadInterop.AcSmSheet sheet;
         if (component.GetTypeName() == "AcSmSubset")
         {
-            var subset = (object)component as AcadInterop.AcSmSubset;
+            var subset = component as AcadInterop.AcSmSubset;
             sheet = subset.ImportSheet(sheetLayout);
             subset.InsertComponent(sheet, null);
         }
@@ -294,8 +294,7 @@ public class SheetSetManager
             }
         }
 
-        List<string> list = layoutList.OrderByDescending(l => l.LayoutOrder).Select(layout => layout.LayoutName)
+        return layoutList.OrderByDescending(l => l.LayoutOrder).Select(layout => layout.LayoutName)
             .ToList();
-        return list;
     }
 }

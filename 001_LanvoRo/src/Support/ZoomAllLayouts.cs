@@ -47,8 +47,7 @@ public class ZoomAllLayouts
         }
 
         // Includes the Model layout, which RecreateViewports later skips by name.
-        var sortedNames = layoutInfo.OrderByDescending(x => x.TabOrder).Select(x => x.Name).ToList();
-        return sortedNames;
+        return layoutInfo.OrderByDescending(x => x.TabOrder).Select(x => x.Name).ToList();
     }
     
     private Layout? GetLayoutByName(Transaction tr, string name)
