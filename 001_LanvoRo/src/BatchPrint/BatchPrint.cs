@@ -297,8 +297,8 @@ namespace LanvoRo.BatchPrint
         [CommandMethod("MSBatchPrint")]
         public override void Execute()
         {
-            BatchPrint watermark = new BatchPrint();
-            watermark.MsBatchPrint();
+            BatchPrint batchPrint = new BatchPrint();
+            batchPrint.MsBatchPrint();
         }
     }
 }

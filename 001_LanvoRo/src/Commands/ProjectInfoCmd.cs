@@ -38,11 +38,10 @@ namespace LanvoRo.Commands
             string fileName = doc.Name;
             string userId = Application.GetSystemVariable("ONLINEUSERID") as string;
             string userName = Application.GetSystemVariable("ONLINEUSERNAME") as string;
-            string info = $"Project name: {fileName}\n" +
+            return $"Project name: {fileName}\n" +
                               $"File path: {filePath}\n"+
                               $"UserId: {userId}\n"+
                               $"User Name: {userName}";
-            return info;
         }
 
     }

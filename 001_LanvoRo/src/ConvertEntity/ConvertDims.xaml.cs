@@ -130,8 +130,7 @@ namespace LanvoRo.ConvertEntity
         {
             foreach (ObjectId objectId in btr)
             {
-                ObjectId id = objectId;
-                Entity? ent = id.TryGetObjectAs<Entity>(true, true);
+                Entity? ent = objectId.TryGetObjectAs<Entity>(true, true);
                 if (ent != null)
                     yield return ent;
             }

@@ -91,9 +91,9 @@ namespace LanvoRo.ConvertEntity
         /// </summary>
         private void TargetView_OnSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            var temp = TextExtensions[TargetTextIndex].TextStyle;
-            TextProperties.Text = $"Font: {temp.FileName}\n" +
-                                      $"Size: {temp.TextSize}\n";
+            var textStyle = TextExtensions[TargetTextIndex].TextStyle;
+            TextProperties.Text = $"Font: {textStyle.FileName}\n" +
+                                      $"Size: {textStyle.TextSize}\n";
         }
 
         /// <summary>

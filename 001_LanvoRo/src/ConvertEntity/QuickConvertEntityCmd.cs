@@ -46,8 +46,8 @@ namespace LanvoRo.ConvertEntity
                 var acSsPrompt = doc.Editor.GetSelection(options, filter);
                 // A cancelled or empty pick exits without opening the window.
                 if (acSsPrompt.Status != PromptStatus.OK) return;
-                var form2D = new ConvertEntitiesWd(acSsPrompt);
-                Application.ShowModelessWindow(Application.MainWindow.Handle, form2D);
+                var window = new ConvertEntitiesWd(acSsPrompt);
+                Application.ShowModelessWindow(Application.MainWindow.Handle, window);
             }
         }
     }

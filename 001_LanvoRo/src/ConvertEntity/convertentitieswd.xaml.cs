@@ -119,9 +119,9 @@ namespace LanvoRo.ConvertEntity
                 foreach (var objId in acLyrTbl)
                 {
                     // Use the extension method to get a specific type
-                    var entity = objId.GetObjectAs<LayerTableRecord>(openErased: true);
-                    _layers.Add(entity);
-                    LayerNameList.Add(entity.Name); // Add name to the list
+                    var layer = objId.GetObjectAs<LayerTableRecord>(openErased: true);
+                    _layers.Add(layer);
+                    LayerNameList.Add(layer.Name); // Add name to the list
                 }
                 acTrans.Commit();
             }
@@ -139,11 +139,11 @@ namespace LanvoRo.ConvertEntity
                 foreach (var objId in acDimTbl)
                 {
                     // Use the extension method to get a specific type
-                    var entity = objId.GetObjectAs<DimStyleTableRecord>(openErased: true);
+                    var dimStyle = objId.GetObjectAs<DimStyleTableRecord>(openErased: true);
                     // Same pairing rule as layers: _dimStyles[i] is the record for
                     // DimStyleList[i].
-                    _dimStyles.Add(entity);
-                    DimStyleList.Add(entity.Name); // Add name to the list
+                    _dimStyles.Add(dimStyle);
+                    DimStyleList.Add(dimStyle.Name); // Add name to the list
                 }
                 acTrans.Commit();
             }

@@ -38,8 +38,8 @@ namespace LanvoRo.ConvertEntity
         private void SetupLanguage()
         {
             MainWarning.Text = TranslationManager.Translate("Cmd_MainWarning", "Please choose one of the following commands:");
-            OKbtn.Content = TranslationManager.Translate("Cmd_ConvertLayer", "1. CONVERT LAYERS");
-            Continuebtn.Content = TranslationManager.Translate("Cmd_ConvertDim", "2. CONVERT DIMENSION");
+            btnLayer.Content = TranslationManager.Translate("Cmd_ConvertLayer", "1. CONVERT LAYERS");
+            btnDim.Content = TranslationManager.Translate("Cmd_ConvertDim", "2. CONVERT DIMENSION");
             btnText.Content = TranslationManager.Translate("Cmd_ConvertText", "3. CONVERT TEXT");
             btnHatch.Content = TranslationManager.Translate("Cmd_ConvertHatch", "4. CONVERT HATCH");
             btnCancel.Content = TranslationManager.Translate("Common_BtnCancelAllCap", "5. CANCEL");

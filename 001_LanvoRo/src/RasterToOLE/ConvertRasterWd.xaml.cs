@@ -41,7 +41,7 @@ namespace LanvoRo.RasterToOLE
             WriteJSon();
             Close();
         }
-        private void GeneralSettingsWD_OnClosed(object sender, EventArgs e)
+        private void ConvertRasterWd_OnClosed(object sender, EventArgs e)
         {
             // Settings are saved again on every close, including Cancel and the close button, so
             // changes to the checkboxes persist even without OK.

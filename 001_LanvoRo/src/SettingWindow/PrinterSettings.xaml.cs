@@ -40,10 +40,10 @@ namespace LanvoRo.SettingWindow
         }
         private void ListPlotDevices()
         {
-            var dict = Autodesk.AutoCAD.PlottingServices.PlotConfigManager.Devices;
-            foreach (Autodesk.AutoCAD.PlottingServices.PlotConfigInfo str in dict)
+            var devices = Autodesk.AutoCAD.PlottingServices.PlotConfigManager.Devices;
+            foreach (Autodesk.AutoCAD.PlottingServices.PlotConfigInfo device in devices)
             {
-                PrinterList.Add(str.DeviceName);
+                PrinterList.Add(device.DeviceName);
             }
             // "-Default-" comes first, before every device.
             PrinterList.Insert(0, _default);
@@ -72,15 +72,15 @@ namespace LanvoRo.SettingWindow
                 Autodesk.AutoCAD.DatabaseServices.PlotSettingsValidator acPlSetVdr =
                     Autodesk.AutoCAD.DatabaseServices.PlotSettingsValidator.Current;
                 acPlSetVdr.SetPlotConfigurationName(ps, SePrinter, null);
-                int iii = 0;
-                foreach (string ti in acPlSetVdr.GetCanonicalMediaNameList(ps))
+                int index = 0;
+                foreach (string mediaName in acPlSetVdr.GetCanonicalMediaNameList(ps))
                 {
                     // Locale names and canonical names are added at the same index, so
                     // PaperSizeList[i] and _mediaList[i] always describe the same paper.
                     // WritePrinterSettings relies on that pairing.
-                    PaperSizeList.Add(acPlSetVdr.GetLocaleMediaName(ps, iii));
-                    _mediaList.Add(ti);
-                    iii += 1;
+                    PaperSizeList.Add(acPlSetVdr.GetLocaleMediaName(ps, index));
+                    _mediaList.Add(mediaName);
+                    index += 1;
                 }
 
                 PrinterSize.ItemsSource = PaperSizeList;
@@ -128,8 +128,7 @@ namespace LanvoRo.SettingWindow
             try
             {
                 string json = File.ReadAllText(AcadAppFolder.PrinterSettings);
-                var acadPrinters = new AcadPrinters();
-                acadPrinters = JsonConvert.DeserializeObject<AcadPrinters>(json);
+                var acadPrinters = JsonConvert.DeserializeObject<AcadPrinters>(json);
                 SePrinter = acadPrinters.SePrinter;
                 // A stored "-Default-" printer leaves SeSize at "-Default-" and keeps the paper
                 // combo disabled.

@@ -147,8 +147,7 @@ namespace LanvoRo.SettingWindow
                 }
             }
             // Sắp xếp theo thứ tự Tab (TabOrder) giống AutoCAD
-            List<string> sortedNames = layoutInfo.OrderBy(x => x.Order).Select(x => x.Tab).ToList();
-            return sortedNames;
+            return layoutInfo.OrderBy(x => x.Order).Select(x => x.Tab).ToList();
         }
 
         private Layout GetLayoutByName(Transaction tr, string name)
@@ -165,8 +164,8 @@ namespace LanvoRo.SettingWindow
             {
                 // This is a late-bound COM call through dynamic. Binder and COM errors are
                 // discarded.
-                dynamic acadDoc = Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication;
-                acadDoc.ZoomExtents();
+                dynamic acadApp = Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication;
+                acadApp.ZoomExtents();
             }
             catch { }
         }

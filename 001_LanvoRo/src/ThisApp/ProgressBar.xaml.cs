@@ -15,7 +15,7 @@ namespace LanvoRo.ThisApp
             // The indeterminate bar is stretched to the full primary screen width; the window's
             // width follows it, and SizeToContent sets only the height.
             double screenWidth = SystemParameters.PrimaryScreenWidth;
-            ProgressWindow.Width = screenWidth;
+            ProgressBar.Width = screenWidth;
         }
     }
 }
