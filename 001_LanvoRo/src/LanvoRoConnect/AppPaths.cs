@@ -18,7 +18,7 @@ namespace LanvoRo.LanvoRoConnect
     /// </summary>
     public class AppPaths
     {
-        // --- Constants for File Names (SSOT) ---
+        // --- Constants for File Names ---
         public const string LicenseFileName = "LanvoRoKey.json";
         public const string LsFileName = "LanvoRoLsKey.json";
         /// <summary>

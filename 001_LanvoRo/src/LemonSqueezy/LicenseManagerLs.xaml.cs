@@ -50,7 +50,7 @@ namespace LanvoRo.LemonSqueezy
             this.txtStatus.Text = TranslationManager.Translate("Status_NoLicense", "No license available!");
             this.btnManage.Content = TranslationManager.Translate("Btn_ManageLicenses", "🔧 Manage Your Licenses");
             this.btnContact.Content = TranslationManager.Translate("Btn_ContactSupport", "📧 Contact Support");
-            this.btnTrial.Content = TranslationManager.Translate("Btn_HelpFaq", "❔ Help & FAQ");
+            this.btnHelp.Content = TranslationManager.Translate("Btn_HelpFaq", "❔ Help & FAQ");
             this.btnBuy.Content = TranslationManager.Translate("Btn_BuyLicense", "🛒 Buy License");
             this.gbLog.Header = TranslationManager.Translate("Gb_ServerLog", "Server Response Log (JSON)");
         }

@@ -53,7 +53,7 @@ namespace LanvoRo.LemonSqueezy.PricingTableFolder
             string fromPrice = TranslationManager.Translate("Pricing_FromPrice", "From $...");
             OneUser.Text = fromPrice;
             ThreeUser.Text = fromPrice;
-            FifteenUser.Text = fromPrice;
+            TenUser.Text = fromPrice;
             
             string perYearText = TranslationManager.Translate("Pricing_PerYear", "/year");
             txtPerYearBasic.Text = perYearText;
@@ -164,9 +164,7 @@ namespace LanvoRo.LemonSqueezy.PricingTableFolder
             {
                 OneUser.Text = checkPriceInfo.oneUser;
                 ThreeUser.Text = checkPriceInfo.threeUsers;
-                // The third column's text element is named FifteenUser but shows the ten-user
-                // price.
-                FifteenUser.Text = checkPriceInfo.tenUsers;
+                TenUser.Text = checkPriceInfo.tenUsers;
                 Status.Text = checkPriceInfo.status;
             }
         }
@@ -191,8 +189,8 @@ namespace LanvoRo.LemonSqueezy.PricingTableFolder
         {
             // The pricing table is replaced by the trial window rather than left underneath it.
             Close();
-            var jackHammer = new TrialWd(); 
-            jackHammer.ShowDialog();
+            var trial = new TrialWd(); 
+            trial.ShowDialog();
         }
 
         /// <summary>
