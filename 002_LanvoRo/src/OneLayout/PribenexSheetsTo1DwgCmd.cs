@@ -12,8 +12,6 @@ using Autodesk.Revit.UI;
 using LanvoRo.LicenseManager;
 using LanvoRo.LanvoRoConnect;
 using LanvoRo.Settings;
-using ApplicationServices = Autodesk.Revit.ApplicationServices.Application;
-using Application = Autodesk.Revit.UI.UIApplication;
 using LanvoRo.SheetList;
 
 namespace LanvoRo.OneLayout
@@ -30,9 +28,8 @@ namespace LanvoRo.OneLayout
             ref string message,
             ElementSet elements)
         {
-            Application uiapp = commandData.Application;
+            UIApplication uiapp = commandData.Application;
             UIDocument uidoc = uiapp.ActiveUIDocument;
-            ApplicationServices app = uiapp.Application;
             Document doc = uidoc.Document;
             IntPtr revitWindow = uiapp.MainWindowHandle;
             AuthService _oLicenseManager = new AuthService(uiapp);
@@ -57,7 +54,7 @@ namespace LanvoRo.OneLayout
                     PribenexSheetsTo1DwgWd ModalWindow = new PribenexSheetsTo1DwgWd(viewModel);
                     // Owning the dialog by Revit's window keeps it above Revit.
                     new WindowInteropHelper(ModalWindow).Owner = revitWindow;
-                    bool? rst = ModalWindow.ShowDialog();
+                    ModalWindow.ShowDialog();
 
                     // A null or empty error report gets a placeholder before logging.
                     if (string.IsNullOrEmpty(PluginActivityService.ReportError))
@@ -65,17 +62,17 @@ namespace LanvoRo.OneLayout
                         PluginActivityService.ReportError = "No Error ♥";
                     }
 
-                    // Rolls back whatever the dialog returned; rst is never read.
+                    // Rolls back whatever the dialog returned.
                     tGroup.RollBack();
                 }
-                var log = new PluginActivityService("1-layout");
+                new PluginActivityService("1-layout");
                 return Result.Cancelled;
             }
             catch (Exception e)
             {
                 // The error is logged and shown, and the activity entry then carries it.
                 new ShowError(e).Show();
-                var log = new PluginActivityService("1-layout");
+                new PluginActivityService("1-layout");
                 return Result.Cancelled;
             }
         }

@@ -27,8 +27,6 @@ public class QuickExportCmd : IExternalCommand
         UIDocument uiDoc = uiApp.ActiveUIDocument;
 
 
-        Autodesk.Revit.ApplicationServices.Application app =
-            uiApp.Application;
         Document doc = uiDoc.Document;
         var auth = new AuthService(uiApp);
         if (!auth.CheckLicenseAndLogin()) return Result.Cancelled;
@@ -50,11 +48,11 @@ public class QuickExportCmd : IExternalCommand
                 IntPtr revitParent = uiApp.MainWindowHandle;
                 QuickExportWd wd = new QuickExportWd(MyVm);
                 
-                WindowInteropHelper helper = new WindowInteropHelper(wd)
+                new WindowInteropHelper(wd)
                 {
                     Owner = revitParent
                 };
-                var showDialog = wd.ShowDialog();
+                wd.ShowDialog();
                 
                 // luu bao cao
                 if (string.IsNullOrEmpty(PluginActivityService.ReportError))

@@ -174,8 +174,7 @@ public partial class QuickExportWd : Window
         var result = chooseSheet.ShowDialog();
         Activate();
         Focus();
-        if (result != null && (bool)result) return true;
-        return false;
+        return result == true;
     }
 
     /// <summary>
@@ -237,8 +236,7 @@ public partial class QuickExportWd : Window
     /// </summary>
     private bool StartRun(object sender, RoutedEventArgs e)
     {
-        var check = PreRunning(sender, e);
-        if (!check) return false;
+        if (!PreRunning(sender, e)) return false;
         try
         {
             var dwgSetting = _viewModel.DWGSettings[_viewModel.SettingList.IndexOf(_viewModel.SelectedSL)];
@@ -331,7 +329,7 @@ public partial class QuickExportWd : Window
             // Path.Combine with one argument returns the project title unchanged.
             _fileName = Path.Combine(projectTitle);
 
-            _viewModel.EvvaliaVuiVe();
+            _viewModel.WriteJson();
             // The settings files are written before RunAcad, so they are already on disk when the
             // CAD program starts.
             WriteExportSettings();
@@ -396,15 +394,15 @@ public partial class QuickExportWd : Window
         if (AddinStt.Content.ToString() == UNAVAILABLE)
             return;
         // Gather versions and template
-        string acadVersion = null;
+        string acadPath = null;
         var idx = _viewModel.CadPaths
             .IndexOf(_viewModel.CadPath);
         if (idx >= 0 && idx < _realAcadPaths.Count)
-            acadVersion = _realAcadPaths[idx];
+            acadPath = _realAcadPaths[idx];
 
         try
         {
-            var runAc = new RunAutoCadBg(acadVersion);
+            var runAc = new RunAutoCadBg(acadPath);
             runAc.Run();
         }
         catch (Exception exAcad)
@@ -478,9 +476,9 @@ public partial class QuickExportWd : Window
             MyMsgBox.Show("Export failed due to file system error:\n" + ioEx.Message, "Export Error",
                 MessageBoxButton.OK, MessageBoxImage.Error);
         }
-        catch (Exception exp2)
+        catch (Exception ex)
         {
-            MyMsgBox.Show(exp2.ToString(), string.Empty,
+            MyMsgBox.Show(ex.ToString(), string.Empty,
                 MessageBoxButton.OK, MessageBoxImage.Error);
             new ExportDWGoption(new DWGExportOptions(), _viewModel, vs.Id,
                 directory.FullName, exp);
@@ -622,8 +620,7 @@ public partial class QuickExportWd : Window
         }
         catch (Exception ex)
         {
-            var msg1 = ex.Message;
-            var res = MyMsgBox.Show(msg1,
+            MyMsgBox.Show(ex.Message,
                 string.Empty, MessageBoxButton.OK, MessageBoxImage.Question);
             Close();
         }
@@ -670,8 +667,8 @@ public partial class QuickExportWd : Window
 
     private void ShowPluginInfo()
     {
-        var pj = new PluginInfo();
-        pj.ShowDialog();
+        var pluginInfo = new PluginInfo();
+        pluginInfo.ShowDialog();
     }
     #endregion
 
@@ -716,8 +713,7 @@ public partial class QuickExportWd : Window
         try
         {
             var json = File.ReadAllText(AppConfig.Instance.Paths.MultilayoutsSetFile);
-            var exportSettings = new ExportSettingsRvtClass();
-            exportSettings = JsonConvert.DeserializeObject<ExportSettingsRvtClass>(json);
+            var exportSettings = JsonConvert.DeserializeObject<ExportSettingsRvtClass>(json);
             _acadTemp = exportSettings.AcadPath;
             Browse.Text = exportSettings.SaveFolder;
             if (_viewModel.CadPaths.Contains(exportSettings.CadPath))

@@ -2,7 +2,7 @@
  * View model for the merged-sheet export window. The constructor collects the active document's
  * sheet sets, DWG export setups and drawing sheets, then sets default options. Properties with
  * backing fields raise PropertyChanged for bindings. BrownSavePath chooses the output file,
- * EvvaliaVuiVe writes a subset of options to JSON, and ReadJson restores that subset. ReadJson relies
+ * WriteJson writes a subset of options to JSON, and ReadJson restores that subset. ReadJson relies
  * on SettingList, which the constructor has already filled. NumericComparer passes string pairs to
  * StringLogicalComparer.
  */
@@ -384,7 +384,7 @@ public class PribenexSheetsTo1DwgVm : ViewModelBase
     /// OneLayoutFtFile, replacing the file's earlier content. Every exception is caught and
     /// ignored, so the caller never learns whether the file was written.
     /// </summary>
-    public void EvvaliaVuiVe()
+    public void WriteJson()
     {
         try
         {
@@ -416,7 +416,7 @@ public class PribenexSheetsTo1DwgVm : ViewModelBase
     }
 
     /// <summary>
-    /// Restores what EvvaliaVuiVe saved, one assignment at a time inside a single try. An exception
+    /// Restores what WriteJson saved, one assignment at a time inside a single try. An exception
     /// partway through, such as a missing file or a bad DirPath, keeps the options already restored
     /// and leaves the later ones, including SeFileName, SePortraitIndex and SelectedSL, unchanged.
     /// </summary>
@@ -425,8 +425,7 @@ public class PribenexSheetsTo1DwgVm : ViewModelBase
         try
         {
             var jsonRead = File.ReadAllText(AppConfig.Instance.Paths.OneLayoutFtFile);
-            var mtNames = new OneLayoutClass();
-            mtNames = JsonConvert.DeserializeObject<OneLayoutClass>(jsonRead);
+            var mtNames = JsonConvert.DeserializeObject<OneLayoutClass>(jsonRead);
             SelectView = mtNames.SelectView;
             ViewSet = mtNames.ViewSet;
             OpenFile = mtNames.OpenFile;

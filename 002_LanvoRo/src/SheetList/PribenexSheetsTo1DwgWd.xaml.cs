@@ -80,7 +80,7 @@ namespace LanvoRo.SheetList
                 ShowProgress(100, "Done");
                 // ReadJson recreates this folder and restores the options saved after it.
                 _viewModel.DirPath = Path.GetDirectoryName(_viewModel.Pathx);
-                _viewModel.EvvaliaVuiVe();
+                _viewModel.WriteJson();
                 if (_viewModel.OpenFile) Process.Start(new ProcessStartInfo(_viewModel.Pathx) { UseShellExecute = true });
                 DialogResult = true;
             }

@@ -15,7 +15,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Autodesk.Revit.DB;
@@ -94,21 +93,13 @@ namespace LanvoRo.MultiLayout
             {
                 Owner = this
             };
-            var flag = sheetListWpf.ShowDialog();
+            var dialogResult = sheetListWpf.ShowDialog();
             // Brings this window back to the front once the modal list closes.
             Activate();
             Focus();
             // ShowDialog returns a nullable bool, so a closed or cancelled dialog (false or null)
             // gives false.
-            bool flag2 = flag == true;
-            bool result;
-            if (flag2)
-            {
-                result = true;
-            }
-            else
-                result = false;
-            return result;
+            return dialogResult == true;
         }
         private bool SelectingViews(object sender, RoutedEventArgs e)
         {
@@ -116,11 +107,9 @@ namespace LanvoRo.MultiLayout
             // cancelling it aborts the run.
             ViewSheets = _viewModel.AllViewsExtension.Where(sheet =>
                 sheet.IsSelected).Select(v => v.View).ToList();
-            bool flag = !ViewSheets.Any();
-            if (flag)
+            if (!ViewSheets.Any())
             {
-                bool flag2 = !OpenSheetList();
-                if (flag2)
+                if (!OpenSheetList())
                 {
                     return false;
                 }
@@ -128,19 +117,18 @@ namespace LanvoRo.MultiLayout
             // Read the selection again, since the dialog may have changed it. The paper width,
             // height and orientation lists hold the printable sheets only, the ones exported, so
             // entry i belongs to the i-th sheet file that AutoCAD merges.
-            var list = (from sheet in _viewModel.AllViewsExtension
+            var selectedViews = (from sheet in _viewModel.AllViewsExtension
                         where sheet.IsSelected
                         select sheet).ToList();
-            ViewSheets = list.Select(v => v.View).ToList();
-            var printable = list.Where(s => s.View.CanBePrinted).ToList();
+            ViewSheets = selectedViews.Select(v => v.View).ToList();
+            var printable = selectedViews.Where(s => s.View.CanBePrinted).ToList();
             _paperWidthList = printable.Select(s => s.PaperWidth).ToList();
             _paperHeightList = printable.Select(s => s.PaperHeight).ToList();
             _orientationList = printable.Select(s => s.OrientationStt).ToList();
             // The printer name comes from the document's current print manager setting, not from
             // the saved AutoCAD printer settings.
             _printerName = _viewModel.Doc.PrintManager.PrinterName;
-            bool flag3 = ViewSheets.Count == 0;
-            if (flag3)
+            if (ViewSheets.Count == 0)
             {
                 MyMsgBox.Show("Please select any sheet that can be exported!", "WARNING!!!", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return false;
@@ -154,15 +142,13 @@ namespace LanvoRo.MultiLayout
         {
             try
             {
-                bool flag = !SelectingViews(sender, e);
-                if (flag)
+                if (!SelectingViews(sender, e))
                 {
                     return false;
                 }
                 // An empty folder box, or one still holding the placeholder, stops the run, and
                 // the placeholder text itself is shown as the message.
-                bool flag2 = Browse.Text == _pathWn || string.IsNullOrEmpty(Browse.Text);
-                if (flag2)
+                if (Browse.Text == _pathWn || string.IsNullOrEmpty(Browse.Text))
                 {
                     MyMsgBox.Show(_pathWn, string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
                     return false;
@@ -178,11 +164,9 @@ namespace LanvoRo.MultiLayout
         }
         private bool StartRun(object sender, RoutedEventArgs e)
         {
-            bool flag = !PreRunning(sender, e);
-            bool result;
-            if (flag)
+            if (!PreRunning(sender, e))
             {
-                result = false;
+                return false;
             }
             else
             {
@@ -199,22 +183,19 @@ namespace LanvoRo.MultiLayout
                     MyMsgBox.Show(ex.Message, string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
                     return false;
                 }
-                result = true;
+                return true;
             }
-            return result;
         }
         private string GetExportedName(ViewSheet vs)
         {
-            string result;
             if (Filename.SelectedIndex == 0)
             {
-                result = vs.SheetNumber + " - " + vs.Name;
+                return vs.SheetNumber + " - " + vs.Name;
             }
             else
             {
-                result = vs.SheetNumber;
+                return vs.SheetNumber;
             }
-            return result;
         }
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
@@ -268,7 +249,7 @@ namespace LanvoRo.MultiLayout
                 // For example, folder D:\Out and title Tower put the sheet files under
                 // D:\Out\Tower and give the merged path D:\Out\Tower.dwg.
                 _filePath = Path.Combine(DirPath, ProjectName + ".dwg");
-                _viewModel.EvvaliaVuiVe();
+                _viewModel.WriteJson();
                 // With NoMerging set, the run ends here, so no JSON files are written, AutoCAD is
                 // not started and the skipped-sheet notice is not shown.
                 if (_viewModel.NoMerging) return;
@@ -373,8 +354,7 @@ namespace LanvoRo.MultiLayout
             }
             // Strips the characters in the set, so "A-101.1" becomes "A-1011"; a missing sheet
             // number gives "Sheet".
-            string result = Regex.Replace(folderN ?? "Sheet", @"[@&{}~;`:'\(\)/<>#.]", "");
-            return result;
+            return Regex.Replace(folderN ?? "Sheet", InvalidCharPattern, "");
         }
         private void RunIfError(ViewSheet vs, DirectoryInfo directory)
         {
@@ -433,8 +413,7 @@ namespace LanvoRo.MultiLayout
         private void btnBr_Click(object sender, RoutedEventArgs e)
         {
             // A cancelled folder dialog leaves both the folder box and the view model unchanged.
-            bool flag = !new BrownSavePath().BrownFolder();
-            if (!flag)
+            if (new BrownSavePath().BrownFolder())
             {
                 Browse.Text = _viewModel.DirPath = BrownSavePath.FolderPathX;
                 // The short display box is always derived from the full path box.
@@ -445,8 +424,7 @@ namespace LanvoRo.MultiLayout
         {
             // The warning appears only when the project has no sheets at all; otherwise the list
             // dialog opens and its result is ignored here.
-            bool flag = !_viewModel.AllView.Any();
-            if (flag)
+            if (!_viewModel.AllView.Any())
             {
                 MyMsgBox.Show("There are no drawing sheets in the project!" + "\nPlease create at least one!", "WARNING!", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 SelectClick = false;
@@ -533,7 +511,7 @@ namespace LanvoRo.MultiLayout
             }
             catch (Exception ex)
             {
-                MessageBoxResult messageBoxResult = MyMsgBox.Show(ex.Message, string.Empty, MessageBoxButton.OK, MessageBoxImage.Question);
+                MyMsgBox.Show(ex.Message, string.Empty, MessageBoxButton.OK, MessageBoxImage.Question);
                 base.Close();
             }
         }
@@ -582,8 +560,8 @@ namespace LanvoRo.MultiLayout
                 // The posted command is looked up by this custom ribbon id; if the lookup or post
                 // fails, the error is logged and shown.
                 string commandId = "CustomCtrl_%CustomCtrl_%LanvoRo%DWG Tools%ExportDWG";
-                RevitCommandId val = RevitCommandId.LookupCommandId(commandId);
-                _viewModel.UiApp.PostCommand(val);
+                RevitCommandId revitCommandId = RevitCommandId.LookupCommandId(commandId);
+                _viewModel.UiApp.PostCommand(revitCommandId);
             }
             catch (Exception ex)
             {
@@ -623,9 +601,7 @@ namespace LanvoRo.MultiLayout
         private void OpenFlyOut_OnClick(object sender, RoutedEventArgs e)
         {
             // A null IsChecked counts as unchecked, so the options panel collapses.
-            bool? isChecked = OpenFlyOut.IsChecked;
-            bool flag = isChecked.GetValueOrDefault();
-            FlyOutNa.Visibility = (flag ? Visibility.Visible : Visibility.Collapsed);
+            FlyOutNa.Visibility = (OpenFlyOut.IsChecked == true ? Visibility.Visible : Visibility.Collapsed);
         }
         private void WriteExportSheets()
         {
@@ -715,8 +691,7 @@ namespace LanvoRo.MultiLayout
                 // A missing or malformed file leaves the defaults in place, because the first
                 // exception skips all later assignments.
                 string text = File.ReadAllText(AppConfig.Instance.Paths.MultilayoutsSetFile);
-                ExportSettingsRvtClass exportSettingsRvtClass = new ExportSettingsRvtClass();
-                exportSettingsRvtClass = Newtonsoft.Json.JsonConvert.DeserializeObject<ExportSettingsRvtClass>(text);
+                ExportSettingsRvtClass exportSettingsRvtClass = Newtonsoft.Json.JsonConvert.DeserializeObject<ExportSettingsRvtClass>(text);
                 _acadTemp = exportSettingsRvtClass.AcadPath;
                 Browse.Text = exportSettingsRvtClass.SaveFolder;
                 // The saved CAD choice is restored only if that install is still among the
@@ -762,21 +737,14 @@ namespace LanvoRo.MultiLayout
             }
             catch (Exception)
             {
-                TextBlock sePrinter = SePrinter;
-                string text;
                 // When the file cannot be read, both labels show "By Default".
-                SeSize.Text = (text = "By Default");
-                sePrinter.Text = text;
+                SePrinter.Text = SeSize.Text = "By Default";
             }
             // If either saved value is empty, both labels are reset together so they never show a
             // half-saved pair.
-            bool flag = string.IsNullOrEmpty(SePrinter.Text) || string.IsNullOrEmpty(SeSize.Text);
-            if (flag)
+            if (string.IsNullOrEmpty(SePrinter.Text) || string.IsNullOrEmpty(SeSize.Text))
             {
-                TextBlock sePrinter2 = SePrinter;
-                string text;
-                SeSize.Text = (text = "By Default");
-                sePrinter2.Text = text;
+                SePrinter.Text = SeSize.Text = "By Default";
             }
         }
         /// <summary>
