@@ -75,7 +75,7 @@ namespace LanvoRo.Ribbon
         {
             var ribbonUtils = new RibbonUtils();
 
-            var dirModuleName = AppConfig.Instance.RibbonName; ;
+            var dirModuleName = AppConfig.Instance.RibbonName;
             var tab =  AppConfig.Instance.RibbonName;
             // Creating a tab that already exists throws, so the error is ignored and the existing
             // tab is reused.

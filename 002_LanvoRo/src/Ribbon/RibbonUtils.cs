@@ -24,7 +24,7 @@ namespace LanvoRo.Ribbon
         {
             // Get directories from AppConfig
             _imageFolder = AppConfig.Instance.ImageFolder;
-            _dllFolder = AppConfig.Instance.DllFolder; ;
+            _dllFolder = AppConfig.Instance.DllFolder;
         }
 
         /// <summary>

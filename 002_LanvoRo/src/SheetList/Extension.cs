@@ -445,8 +445,7 @@ namespace LanvoRo.SheetList
             // be in the same order as the grid's items.
             DataGridRow dataGridRow = ((Button)sender).GetParent<DataGridRow>();
             int rowIndex = dataGrid.Items.IndexOf(dataGridRow.Item);
-            ViewExtensionSheet prExt = prExtList[rowIndex];
-            return prExt;
+            return prExtList[rowIndex];
         }
     }
     #endregion ViewExtensionSheet

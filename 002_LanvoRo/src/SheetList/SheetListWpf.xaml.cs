@@ -181,7 +181,7 @@ namespace LanvoRo.SheetList
             ruleNameList.Add(firstRule.ParamName);
 
             query = _vm.AllSheetViews
-                .OrderBy(x => GetParamValue(x, firstRule), (IComparer<string>)comparer);
+                .OrderBy(x => GetParamValue(x, firstRule), comparer);
 
             for (int i = 1; i < rules.Count; i++)
             {
@@ -192,7 +192,7 @@ namespace LanvoRo.SheetList
 
                 ruleNameList.Add(rule.ParamName);
 
-                query = query.ThenBy(x => GetParamValue(x, rule), (IComparer<string>)comparer);
+                query = query.ThenBy(x => GetParamValue(x, rule), comparer);
             }
 
             // The ordered query is lazy, so ToList is what actually runs the sort.
@@ -351,15 +351,13 @@ namespace LanvoRo.SheetList
         /// </summary>
         private void UnCheckedClick(object sender, RoutedEventArgs e)
         {
-            List<ViewExtensionSheet> visibleViews = _vm.SelectedViewsExtension;
             // ToList forces the Select to run, which is what applies the assignment to each item.
-            visibleViews.Select(v => v.IsSelected = false).ToList();
+            _vm.SelectedViewsExtension.Select(v => v.IsSelected = false).ToList();
         }
 
         private void CheckedClick(object sender, RoutedEventArgs e)
         {
-            List<ViewExtensionSheet> visibleViews = _vm.SelectedViewsExtension;
-            visibleViews.Select(v => v.IsSelected = true).ToList();
+            _vm.SelectedViewsExtension.Select(v => v.IsSelected = true).ToList();
         }
 
 

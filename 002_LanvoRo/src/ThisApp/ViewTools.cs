@@ -102,8 +102,7 @@ public static class ViewTools
         {
             if (!File.Exists(AppConfig.Instance.Paths.SheetListFile)) return false;
             var jsonRead = File.ReadAllText(AppConfig.Instance.Paths.SheetListFile);
-            var mtNames = new EvvaliaMayman();
-            mtNames = Newtonsoft.Json.JsonConvert.DeserializeObject<EvvaliaMayman>(jsonRead);
+            var mtNames = Newtonsoft.Json.JsonConvert.DeserializeObject<EvvaliaMayman>(jsonRead);
 
             if (doc.Title != mtNames.DocTitle || vsList.Count != mtNames.SheetCount ||
                 GetSheetKey(doc, vsList) != mtNames.SheetKey) return false;

@@ -116,10 +116,9 @@ namespace LanvoRo.Settings
             using (var trans = new Transaction(_vm.Doc))
             {
                 trans.Start("New LayerMapping");
-                var textRange = BrownSavePath.ExportFileTxt;
                 // LayerMapping is set to the chosen file's path before the table is read and set
                 // back on the same options.
-                dwgExportOptions.LayerMapping = textRange;
+                dwgExportOptions.LayerMapping = BrownSavePath.ExportFileTxt;
                 var exportLayerTable = dwgExportOptions.GetExportLayerTable();
                 dwgExportOptions.SetExportLayerTable(exportLayerTable);
                 // Get the selected export setting
