@@ -119,7 +119,7 @@ namespace LanvoRo.SheetList
 
                     // A cancelled dialog and an accepted dialog with no rules both fall back to
                     // sheet-number order.
-                    if (!result.GetValueOrDefault() ||
+                    if (result != true ||
                         !sortWindow.SelectedSortRules.Any())
                     {
                         
