@@ -606,7 +606,12 @@ namespace LanvoRo.SheetList
                 int newIndex = collection.IndexOf(targetItem);
 
                 if (oldIndex != -1 && newIndex != -1)
+                {
                     collection.Move(oldIndex, newIndex);
+                    // The row and the grid both handle Drop; marking it handled keeps the bubbling
+                    // drop from moving the row a second time.
+                    e.Handled = true;
+                }
             }
         }
 
